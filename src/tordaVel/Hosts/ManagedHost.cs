@@ -1,0 +1,44 @@
+using System.IO;
+
+namespace tordaVel.Hosts
+{
+	/// <summary>
+	/// Storage queries resolve a path to the first drive whose root directory prefixes it and that
+	/// reports free space.
+	/// </summary>
+	public static class ManagedHost
+	{
+		public static long GetTotalStorageSpace(this ITordaVelHostInfo host, string path)
+		{
+			var drives = DriveInfo.GetDrives();
+			
+			foreach (var d in drives)
+			{
+				if (path.StartsWith(d.RootDirectory.FullName)
+					&& d.AvailableFreeSpace > 0)
+				{
+					return d.TotalSize;
+				}
+			}
+			// No matching drive with free space yields long.MaxValue, so callers never see a zero
+			// total.
+			return long.MaxValue;
+		}
+
+		public static long GetFreeStorageSpace(this ITordaVelHostInfo host, string path)
+		{
+			var drives = DriveInfo.GetDrives();
+
+			foreach (var d in drives)
+			{
+				if (path.StartsWith(d.RootDirectory.FullName)
+					&& d.AvailableFreeSpace > 0)
+				{
+					return d.AvailableFreeSpace;
+				}
+			}
+			// Unmatched paths report unlimited free space rather than zero.
+			return long.MaxValue;
+		}
+	}
+}

@@ -1,0 +1,18 @@
+using WelbeBex.Xplat.UI;
+using WelbeBex.Xplat.UI.WPF;
+using WelbeBex.Xplat.UI.WPF.Native;
+
+namespace tordaVel.UI.Views
+{
+    /// <summary>
+    /// Brand pink spinner.
+    /// </summary>
+    public class Spinner : XSpinner
+    {
+        public override void ConfigureDefaults()
+        {
+            base.ConfigureDefaults ();
+            Colour = BrandColour.Pink;
+        }
+    }
+}

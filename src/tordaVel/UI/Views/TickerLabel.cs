@@ -1,0 +1,11 @@
+using WelbeBex.Xplat.UI;
+using WelbeBex.Xplat.UI.WPF;
+using WelbeBex.Xplat.UI.WPF.Native;
+
+namespace tordaVel.UI.Views {
+    /// <summary>
+    /// Plain XLabel kept as its own type.
+    /// </summary>
+    public class TickerLabel : XLabel {
+    }
+}
