@@ -1,0 +1,36 @@
+using System;
+using WelbeBex.Xplat.Windows;
+using Xunit;
+
+namespace tordaVel.Tests
+{
+	public class SettingsStoreTests
+	{
+		[Fact]
+		public void PlainAndSecureValuesSurviveANewStoreAndClearKeepsSecrets()
+		{
+			var key = "Test-" + Guid.NewGuid().ToString("N");
+			var store = new WindowsSettingsStore();
+			store.SetString(key + "s", "plain");
+			store.SetInt(key + "i", 42);
+			store.SetBool(key + "b", true);
+			store.SetStringArray(key + "a", new[] { "one", "two" });
+			store.SetSecureString(key + "p", "secret");
+
+			var reopened = new WindowsSettingsStore();
+			Assert.Equal("plain", reopened.GetString(key + "s"));
+			Assert.Equal(42, reopened.GetInt(key + "i"));
+			Assert.True(reopened.GetBool(key + "b"));
+			Assert.Equal(new[] { "one", "two" }, reopened.GetStringArray(key + "a"));
+			Assert.Equal("secret", reopened.GetSecureString(key + "p"));
+			Assert.Null(reopened.GetBool(key + "missing"));
+
+			reopened.Clear();
+			Assert.Null(reopened.GetString(key + "s"));
+			Assert.Equal("secret", reopened.GetSecureString(key + "p"));
+
+			reopened.SetSecureString(key + "p", null);
+			Assert.Null(new WindowsSettingsStore().GetSecureString(key + "p"));
+		}
+	}
+}
