@@ -51,7 +51,7 @@ namespace tordaVel
         }
 
         APIClient()
-            : base(new Uri("https://v2.api.musicservice.example"), AppType.iOSApp, Handler, Proxy)
+            : base(new Uri(BuildConfig.APIV2BaseURL), AppType.iOSApp, Handler, Proxy)
         {
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 
 
 namespace tordaVel {
@@ -27,8 +28,11 @@ namespace tordaVel {
 		public const string LogDNALoggingIngestionKey = "YOUR_LOGDNA_INGESTION_KEY";
 
 
-		public const string APIBaseURL = "https://api.musicstream.example/sp";
-		public const string APIV2BaseURL = "https://v2.api.musicstream.example";
+		/// <summary>
+		/// The API base addresses; the appSettings of the same names in tordaVel.exe.config override them.
+		/// </summary>
+		public static readonly string APIBaseURL = ConfigurationManager.AppSettings[nameof(APIBaseURL)] ?? "https://api.musicstream.example/sp";
+		public static readonly string APIV2BaseURL = ConfigurationManager.AppSettings[nameof(APIV2BaseURL)] ?? "https://v2.api.musicstream.example";
 
 		public const bool RemoveUnauthorisedAudioFiles = true;
 

@@ -1,7 +1,9 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using tordaVel.UI.Controllers;
-using WelbeBex.Xplat.Util;
 
 namespace tordaVel
 {
@@ -17,7 +19,7 @@ namespace tordaVel
         /// </summary>
         public static void Open(this Alert alert, ViewController fromViewController)
         {
-            alert.Open(System.Windows.Window.GetWindow(fromViewController.View));
+            alert.Open(Window.GetWindow(fromViewController.View.AsNative()));
         }
 
         /// <summary>
@@ -38,6 +40,47 @@ namespace tordaVel
                     Message = Strings.DownloadConnectivityAlertMessage,
                     PrimaryButton = Strings.OKButtonLabel
                 }.Open(windowController);
+            }
+        }
+
+        /// <summary>
+        /// Asks for one line of text in a small modal window over the controller's window. Enter
+        /// confirms and Escape cancels; the handler gets the text only when confirmed.
+        /// </summary>
+        public static void PromptForText(this ViewController controller, string title, string text, Action<string> resultHandler)
+        {
+            var textBox = new TextBox { Text = text ?? "", Padding = new Thickness(4) };
+            var okButton = new Button { Content = Strings.OKButtonLabel, IsDefault = true, MinWidth = 60, Padding = new Thickness(12, 5, 12, 6), Margin = new Thickness(10, 0, 0, 0) };
+            var cancelButton = new Button { Content = Strings.CancelButtonLabel, IsCancel = true, MinWidth = 60, Padding = new Thickness(12, 5, 12, 6), Margin = new Thickness(10, 0, 0, 0) };
+            var window = new Window {
+                Title = title,
+                Width = 400,
+                SizeToContent = SizeToContent.Height,
+                ResizeMode = ResizeMode.NoResize,
+                ShowInTaskbar = false,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                Owner = Window.GetWindow(controller.View.AsNative()),
+                Content = new StackPanel {
+                    Margin = new Thickness(15),
+                    Children = {
+                        textBox,
+                        new StackPanel {
+                            Orientation = Orientation.Horizontal,
+                            HorizontalAlignment = HorizontalAlignment.Right,
+                            Margin = new Thickness(0, 15, 0, 0),
+                            Children = { cancelButton, okButton }
+                        }
+                    }
+                }
+            };
+            okButton.Click += (sender, e) => window.DialogResult = true;
+            window.Loaded += (sender, e) => {
+                textBox.Focus();
+                textBox.SelectAll();
+            };
+
+            if (window.ShowDialog() == true) {
+                resultHandler?.Invoke(textBox.Text);
             }
         }
     }

@@ -6,8 +6,6 @@ using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 using WelbeBex.Xplat;
-using WelbeBex.Xplat.Generic;
-using WelbeBex.Xplat.HTTP;
 
 namespace tordaVel
 {
@@ -22,9 +20,9 @@ namespace tordaVel
 		private class APIRequest : HTTPRequest
 		{
 			public APIRequest(HTTPMethod method, string path, bool requiresAuthentication = true)
-				: base(method, new Uri("https://api.audio-stream.example/sp" + path))
+				: base(method, new Uri(BuildConfig.APIBaseURL + path))
 			{
-				var httpExecutor = new HttpClientHTTPExecutor();
+				var httpExecutor = new HTTPNativeExecutor();
 
 				if (requiresAuthentication)
 					this.WithBasicAuthorization(Settings.Username ?? "", Settings.Password ?? "");
@@ -124,7 +122,7 @@ namespace tordaVel
 		/// </summary>
 		public static async Task DownloadMedia(string mediaID, FileStream outputStream, CancellationToken token, ProgressHandler progressHandler)
 		{
-			var url = new Uri("https://api.audio-stream.example/sp/v1/songs/" + mediaID);
+			var url = new Uri(BuildConfig.APIBaseURL + "/v1/songs/" + mediaID);
 
 			using (var client = new HttpClient())
 			{
@@ -183,7 +181,7 @@ namespace tordaVel
 		}
 
 		/// <summary>
-		/// Failures are logged and swallowed so event reporting never reaches the caller.
+		/// Failures are logged and passed on, so the caller keeps the events for the next upload.
 		/// </summary>
 		public static async Task UploadTrackedEvents(JSONArray trackedEvents)
 		{
@@ -192,11 +190,12 @@ namespace tordaVel
 				var request = new APIRequest(HTTPMethod.PUT, "/v1/tracked-events")
 				.WithBody(() => new HTTPRequest.Body(trackedEvents.ToBytes(), "application/json"));
 
-				await request.ExecuteRawAsync();
+				await ProcessResult(await request.ExecuteRawAsync());
 			}
 			catch (Exception ex)
 			{
 				Log.Error("Couldn't upload playback tracking events.", ex);
+				throw;
 			}
 		}
 
@@ -235,11 +234,12 @@ namespace tordaVel
 					return new HTTPRequest.Body(json.ToBytes(), "application/json");
 				});
 
-				await request.ExecuteRawAsync();
+				await ProcessResult(await request.ExecuteRawAsync());
 			}
 			catch (Exception ex)
 			{
 				Log.Error("Couldn't send contact message.", ex);
+				throw;
 			}
 		}
 

@@ -19,7 +19,7 @@ namespace tordaVel
 					provider = new LocationProviders.AndroidLocationProvider();
 					break;
 
-				case HostOS.MacOS:
+				case HostOS.macOS:
 				case HostOS.iOS:
                     provider = new LocationProviders.AppleUnifiedLocationProvider();
 					break;

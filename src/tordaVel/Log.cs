@@ -24,12 +24,16 @@ namespace tordaVel
 			DateTimeOffset lastLog;
 			int maximumExpectedDuration;
 
-			public Group(string identifier, int maximumExpectedDuration)
+			/// <summary>
+			/// debugTime and maximumDebugLines are other names for maximumExpectedDuration (in ms);
+			/// a group given none of them is never logged as slow.
+			/// </summary>
+			public Group(string identifier, int maximumExpectedDuration = int.MaxValue, int? debugTime = null, int? maximumDebugLines = null)
 			{
 				// Six digits pad the counter, e.g. 42 becomes "000042".
 				this.group = $"[GROUP {++groupCounter:D6} {identifier}]";
 				this.startTime = this.lastLog = DateTimeOffset.Now;
-				this.maximumExpectedDuration = maximumExpectedDuration;
+				this.maximumExpectedDuration = debugTime ?? maximumDebugLines ?? maximumExpectedDuration;
 
 				Serilog.Log.Information($"{this.group} Group started.");
 			}
@@ -133,6 +137,6 @@ namespace tordaVel
 		/// The "s" format has no fraction, e.g. 12:34:56.789 local becomes the UTC "…T..:..:56Z".
 		/// </summary>
 		public static string ToLogTime(this DateTime dateTime) => dateTime.ToUniversalTime().ToString("s") + "Z"; // don't use o. truncate MS because we don't care about that level or precision
-		public static string ToLogTime(this DateTimeOffset dateTimeOffset) => ToLogTime(dateTimeOffset.DateTime);
+		public static string ToLogTime(this DateTimeOffset dateTimeOffset) => ToLogTime(dateTimeOffset.UtcDateTime);
 	}
 }

@@ -11,8 +11,6 @@ using tordaVel.Models;
 
 using WelbeBex.Xplat;
 
-using Strings = tordaVel.Resx.Resources;
-
 namespace tordaVel
 {
 	public class PlaybackManager

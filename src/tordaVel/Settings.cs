@@ -1,7 +1,6 @@
 using System;
 using WelbeBex.Xplat;
 using static WelbeBex.Xplat.Bootstrapper;
-using tordaVel.API.Models;
 
 namespace tordaVel
 {
@@ -135,7 +134,7 @@ namespace tordaVel
                 var longitude = SettingsStore.GetDouble("longitude") ?? 0d;
                 var accuracy = SettingsStore.GetDouble("locationAccuracy") ?? 0d;
 
-                return new Location(latitude, longitude, accuracy);
+                return new Location(latitude, longitude, accuracy, null);
             }
             set
             {

@@ -41,27 +41,26 @@ namespace tordaVel
 
         public void TrackMediaPlayback(IAudioMedia media)
         {
-            // Only subscription or serialized media are recorded; the event data is the file name
-            // part of the ID.
-            if (media is BaseSubscriptionAudioMedia || media is SerializableSong)
+            // Only subscription media are recorded; the event data is the file name part of the ID.
+            if (media is BaseSubscriptionAudioMedia)
                 TrackEvent(EventType.MediaPlayed, Path.GetFileName(media.ID));
         }
 
         public void TrackSongFavourite(ISong song)
         {
-            if (song is SubscriptionSong || song is SerializableSong)
+            if (song is SubscriptionSong)
                 TrackEvent(EventType.SongFavourited, Path.GetFileName(song.ID));
         }
 
         public void TrackSongSkip(ISong song)
         {
-            if (song is SubscriptionSong || song is SerializableSong)
+            if (song is SubscriptionSong)
                 TrackEvent(EventType.SongSkipped, Path.GetFileName(song.ID));
         }
         
         public void TrackFailedPlayback(ISong song)
         {
-            if (song is SubscriptionSong || song is SerializableSong)
+            if (song is SubscriptionSong)
                 TrackEvent(EventType.SongPlaybackFailed, Path.GetFileName(song.ID));
         }
 

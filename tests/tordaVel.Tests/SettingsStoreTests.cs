@@ -15,6 +15,8 @@ namespace tordaVel.Tests
 			store.SetInt(key + "i", 42);
 			store.SetBool(key + "b", true);
 			store.SetStringArray(key + "a", new[] { "one", "two" });
+			store.SetDouble(key + "d", -0.1276);
+			store.SetLong(key + "l", 12345678901L);
 			store.SetSecureString(key + "p", "secret");
 
 			var reopened = new WindowsSettingsStore();
@@ -22,6 +24,8 @@ namespace tordaVel.Tests
 			Assert.Equal(42, reopened.GetInt(key + "i"));
 			Assert.True(reopened.GetBool(key + "b"));
 			Assert.Equal(new[] { "one", "two" }, reopened.GetStringArray(key + "a"));
+			Assert.Equal(-0.1276, reopened.GetDouble(key + "d"));
+			Assert.Equal(12345678901L, reopened.GetLong(key + "l"));
 			Assert.Equal("secret", reopened.GetSecureString(key + "p"));
 			Assert.Null(reopened.GetBool(key + "missing"));
 

@@ -108,6 +108,9 @@ namespace WelbeBex.Xplat
         public static readonly PriorityScheduler High =
             new PriorityScheduler(AsyncTaskPriority.High);
 
+        public static readonly PriorityScheduler System =
+            new PriorityScheduler(AsyncTaskPriority.System);
+
         public static readonly PriorityScheduler Default =
             new PriorityScheduler(AsyncTaskPriority.Default);
 
@@ -123,11 +126,12 @@ namespace WelbeBex.Xplat
         public static PriorityScheduler Shared(
             AsyncTaskPriority priority)
         {
-            // Only these four values are mapped. Any other cast integer is rejected instead of
+            // Only these five values are mapped. Any other cast integer is rejected instead of
             // getting a scheduler.
             switch (priority)
             {
                 case AsyncTaskPriority.High: return High;
+                case AsyncTaskPriority.System: return System;
                 case AsyncTaskPriority.Default: return Default;
                 case AsyncTaskPriority.Low: return Low;
                 case AsyncTaskPriority.Background: return Background;

@@ -116,6 +116,51 @@ namespace WelbeBex.Xplat
 	}
 
 	/// <summary>
+	/// HTTP response wrapper
+	/// </summary>
+	public class HTTPResponse
+	{
+		/// <summary>
+		/// HTTP status code, or 0 when no response was received
+		/// </summary>
+		public int StatusCode { get; private set; }
+
+		/// <summary>
+		/// The standard reason phrase of the status code, e.g. "Not Found" for 404
+		/// </summary>
+		public string StatusMessage { get; private set; }
+
+		/// <summary>
+		/// The charset named by the Content-Type header, or null when there is none
+		/// </summary>
+		public string Charset { get; private set; }
+
+		/// <summary>
+		/// HTTP response headers
+		/// </summary>
+		public HTTPHeaderCollection Headers { get; private set; }
+
+
+		public HTTPResponse(int statusCode, HTTPHeaderCollection headers)
+		{
+			if (headers == null)
+			{
+				throw new ArgumentNullException(nameof(headers));
+			}
+
+			StatusCode = statusCode;
+			StatusMessage = new HttpResponseMessage((HttpStatusCode)statusCode).ReasonPhrase;
+			Headers = headers;
+
+			// For example "application/json; charset=utf-8" gives "utf-8".
+			var charset = headers["Content-Type"]?.Split(';')
+				.Select(parameter => parameter.Trim())
+				.FirstOrDefault(parameter => parameter.StartsWith("charset=", StringComparison.OrdinalIgnoreCase));
+			Charset = charset?.Substring("charset=".Length).Trim('"');
+		}
+	}
+
+	/// <summary>
 	/// HTTP request wrapper
 	/// </summary>
 	public class HTTPRequest
@@ -522,8 +567,9 @@ namespace WelbeBex.Xplat
 				}
 
 				// A cancelled operation never calls the handler. ExecuteAsync on a cancelled
-				// request therefore never completes.
-				if (!operation.IsCancelled)
+				// request therefore never completes. The response can arrive before Execute has
+				// returned the operation, which is then not yet assigned.
+				if (!(operation?.IsCancelled ?? false))
 				{
 					// With a context, the handler is posted, for example back to the UI thread.
 					// Without one, it runs on the executor's worker thread.

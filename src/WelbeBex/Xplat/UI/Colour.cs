@@ -129,6 +129,14 @@ namespace WelbeBex.Xplat.UI
 			return Image.FromColour(this, width, height, 1);
 		}
 
+		/// <summary>
+		/// A new WPF brush of this colour, as the implicit SolidColorBrush conversion gives.
+		/// </summary>
+		public SolidColorBrush AsBrush()
+		{
+			return this;
+		}
+
 		public override string ToString ()
 		{
 			return string.Format ("[Colour: A={0}, R={1}, G={2}, B={3}]", A, R, G, B);

@@ -1,8 +1,8 @@
 namespace WelbeBex.Xplat.UI
 {
-    public enum HorizontalGravity { Left, Centre, Right }
+    public enum HorizontalGravity { Left, Centre, Right, Center = Centre }
 
-    public enum VerticalGravity { Top, Middle, Bottom }
+    public enum VerticalGravity { Top, Middle, Bottom, Centre = Middle }
 
     public enum LineTruncation { Clip, Ellipsis }
 

@@ -1,5 +1,6 @@
 namespace WelbeBex.Xplat.UI
 {
+    using System;
     using System.Collections.Generic;
 
     /// <summary>
@@ -41,7 +42,7 @@ namespace WelbeBex.Xplat.UI
     {
         int GetRowCount(int section);
 
-        IListViewRow CreateRow();
+        IListViewRow CreateRow(Type rowType);
 
         /// <summary>
         /// The row passed in may be one created earlier by CreateRow.

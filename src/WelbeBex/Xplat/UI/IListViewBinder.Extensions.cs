@@ -24,9 +24,9 @@ namespace WelbeBex.Xplat.UI
 			return InvokeReturningMethod (binder, nameof(GetSectionHeaderHeight), 0, new Type[] { typeof(int) }, new object[] { section });
 		}
 
-		public static IListViewSectionHeader CreateSectionHeader (this IListViewBinder binder)
+		public static IListViewSectionHeader CreateSectionHeader (this IListViewBinder binder, Type sectionHeaderType)
 		{
-			return InvokeReturningMethod<IListViewSectionHeader> (binder, nameof(CreateSectionHeader));
+			return InvokeReturningMethod<IListViewSectionHeader> (binder, nameof(CreateSectionHeader), null, new Type[] { typeof(Type) }, new object[] { sectionHeaderType });
 		}
 
 		public static void BindSectionHeader (this IListViewBinder binder, int section, IListViewSectionHeader sectionHeader)

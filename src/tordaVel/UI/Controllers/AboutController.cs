@@ -296,7 +296,7 @@ namespace tordaVel.UI.Controllers
 				new Alert
 				{
 					Title = Strings.AboutDebugModeAlertDeactivatedMessage,
-					Mode = AlertMode.Success,
+					Mode = AlertViewMode.Success,
 					PrimaryButton = Strings.OKButtonLabel,
 					Cancellable = true
 				}.Open(this);
@@ -310,7 +310,7 @@ namespace tordaVel.UI.Controllers
 				new Alert
 				{
 					Title = Strings.AboutDebugModeAlertActivatedMessage,
-					Mode = AlertMode.Failure,
+					Mode = AlertViewMode.Failure,
 					PrimaryButton = Strings.OKButtonLabel,
 					Cancellable = true
 				}.Open(this);

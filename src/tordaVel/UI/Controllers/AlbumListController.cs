@@ -116,7 +116,7 @@ namespace tordaVel.UI.Controllers
             {
                 // Artwork is requested in physical pixels; for example a 60 high row at density 2
                 // asks for 120.
-                int normalisedHeight = (int)(height * this.Host.ScreenDensity);
+                int normalisedHeight = (int)(height * Host.ScreenDensity);
 
                 // Starts hidden so the artwork can fade in once it arrives.
                 view.Opacity = 0;

@@ -1,7 +1,6 @@
 using System;
 using System.Net.Http;
 
-using WelbeBex.Xplat.OS;
 using WelbeBex.Xplat.UI;
 
 using System.Windows;
@@ -12,31 +11,11 @@ using tordaVel.Models;
 using WelbeBex.Icons;
 using System.Net.Http.Headers;
 using tordaVel.UI;
-using WelbeBex.Xplat.Networking;
 using MahApps.Metro.Controls;
+using Plugin.GoogleAnalytics;
 
 namespace tordaVel.UI.Controllers
 {
-    /// <summary>
-    /// Lifecycle hooks that the WPF Loaded and Unloaded events drive in a fixed order.
-    /// </summary>
-    interface IViewController
-    {
-        string Title { get; set; }
-        IContainerView View { get; }
-        void PresentKeyboard(IView focussedView);
-        void DismissKeyboard();
-        NavigationController NavigationController { get; set; }
-
-        void ViewDidLoadNative();
-        void ViewDidUnloadNative();
-        void PostViewDidLoadNative();
-        void ViewWillAppearNative(bool animated);
-        void ViewDidAppearNative(bool animated);
-        void ViewWillDisappearNative(bool animated);
-        void ViewDidDisappearNative(bool animated);
-    }
-
     /// <summary>
     /// Base screen that creates its content view on load and records an analytics view each time it
     /// appears.

@@ -2,7 +2,6 @@ using tordaVel.Models;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using WelbeBex.Xplat.OS;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.WPF;
 

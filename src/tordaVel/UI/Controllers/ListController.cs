@@ -58,7 +58,7 @@ namespace tordaVel.UI.Controllers
                 };
                 // The header container starts at zero height and grows by the height of each part
                 // added below, so it always matches what it holds.
-                listView.HeaderView = CreateView<XContainerView>(view =>
+                listView.HeaderView = this.CreateView<XContainerView>(view =>
                 {
                     view.Height = 0;
                     view.Children.Add(listHeader);
@@ -85,7 +85,7 @@ namespace tordaVel.UI.Controllers
                     // searchable list with no accessory gets a 49 high header.
                     listView.HeaderView.AsNative().Height += searchLayout.Height;
 
-                    searchField = CreateView<XTextField>(view =>
+                    searchField = this.CreateView<XTextField>(view =>
                     {
                         view.Margin = new System.Windows.Thickness(8, 8, 8, 8);
                         view.BorderWidth = 0;
@@ -100,7 +100,7 @@ namespace tordaVel.UI.Controllers
                         searchLayout.Children.Add(view);
                     });
 
-                    searchCancelButton = CreateView<XTextButton>(view =>
+                    searchCancelButton = this.CreateView<XTextButton>(view =>
                     {
                         view.Margin = new System.Windows.Thickness(0, 0, 8, 0);
                         view.BorderWidth = 0;
@@ -155,7 +155,7 @@ namespace tordaVel.UI.Controllers
         {
             if (searchField != null)
             {
-                searchField.AsNative(view =>
+                searchField.AsNative<XTextField>(view =>
                 {
                     view.GotFocus -= OnSearchFieldGotFocus;
                     view.TextChanged -= OnSearchFieldTextChanged;
@@ -192,7 +192,7 @@ namespace tordaVel.UI.Controllers
         {
             if (searchMask == null)
             {
-                searchMask = CreateView<XContainerView>(view =>
+                searchMask = this.CreateView<XContainerView>(view =>
                 {
                     // The top margin uses the laid-out height of the search bar, so the mask
                     // covers the list but leaves the search field usable.
@@ -268,13 +268,13 @@ namespace tordaVel.UI.Controllers
 
             View.BackgroundColour = Host.IsPhoneFormFactor ? BrandColour.DarkGrey : BrandColour.MediumGrey;
 
-            loadSpinner = CreateView<Views.Spinner>();
+            loadSpinner = this.CreateView<Views.Spinner>();
 
-            listView = CreateView<Views.ListView>(view =>
+            listView = this.CreateView<Views.ListView>(view =>
             {
             });
 
-            noDataLabel = CreateView<Views.Label>(view =>
+            noDataLabel = this.CreateView<Views.Label>(view =>
             {
                 view.Font = BrandFont.ProximaNovaBold(18);
                 view.TextColour = Colour.White.WithAlpha(0.75);
@@ -399,7 +399,7 @@ namespace tordaVel.UI.Controllers
 
         public virtual IListViewSectionHeader CreateSectionHeader(Type sectionHeaderType)
         {
-            return CreateView<Views.ListViewSectionHeader>();
+            return this.CreateView<Views.ListViewSectionHeader>();
         }
 
         public virtual void BindSectionHeader(int section, IListViewSectionHeader sectionHeader)
@@ -421,7 +421,7 @@ namespace tordaVel.UI.Controllers
 
         public virtual IListViewRow CreateRow(Type rowType)
         {
-            return CreateView<Views.ListViewRow>();
+            return this.CreateView<Views.ListViewRow>();
         }
 
         public virtual void OnRowActioned(RowPath rowPath)

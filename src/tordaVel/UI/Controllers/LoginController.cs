@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 using MahApps.Metro;
 using MahApps.Metro.Controls;
 using WelbeBex.Xplat;
-using WelbeBex.Xplat.Serilog;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.WPF;
 using tordaVel.Models;

@@ -9,13 +9,13 @@ using System.Xaml;
 using MahApps.Metro.Controls;
 using tordaVel.Audio;
 using tordaVel.Models;
-using tordaVel.Models.User;
 using tordaVel.UI.Views;
 using WelbeBex.Icons;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.WPF;
 using static WelbeBex.Xplat.Async;
+using Image = WelbeBex.Xplat.UI.Image;
 using Label = tordaVel.UI.Views.Label;
 using ToggleSwitch = tordaVel.UI.Views.ToggleSwitch;
 
@@ -610,7 +610,7 @@ namespace tordaVel.UI.Controllers {
          };
          var currentDevice = Audio.AudioManager.Instance.CurrentDevice;
          foreach (var aDevice in Audio.AudioManager.Instance.ActiveDevices) {
-            var deviceItem = new MenuItem {
+            var deviceItem = new System.Windows.Controls.MenuItem {
                Header = aDevice.FriendlyName,
                IsCheckable = true,
                IsChecked = currentDevice.DeviceID == aDevice.DeviceID,
@@ -627,7 +627,7 @@ namespace tordaVel.UI.Controllers {
          // With no active output devices, a single placeholder entry is shown so the menu is not
          // empty.
          if (contextMenu.Items.Count == 0) {
-            contextMenu.Items.Add(new MenuItem {
+            contextMenu.Items.Add(new System.Windows.Controls.MenuItem {
                Header = Strings.PlaybackNoAudioOutputsAvailable,
             });
          }
@@ -1088,14 +1088,14 @@ namespace tordaVel.UI.Controllers {
             var favouritesPlaylist = FavouritesPlaylist.Instance;
             var isInFavourites = favouritesPlaylist.ContainsItem(song);
             if (!favouritesPlaylist.ContainsItem(song)) {
-               favouritesPlaylist.AddItems(song);
+               favouritesPlaylist.AddItems(new IAudioMedia[] { song });
                new Alert {
                   Title = Strings.PlaybackFavouriteAddedAlertTitle,
                   Message = Strings.PlaybackFavouriteAddedAlertMessage,
                   PrimaryButton = Strings.OKButtonLabel,
                }.Open(this);
             } else {
-               favouritesPlaylist.RemoveItems(song);
+               favouritesPlaylist.RemoveItems(new IAudioMedia[] { song });
                new Alert {
                   Title = Strings.PlaybackFavouriteRemovedAlertTitle,
                   Message = Strings.PlaybackFavouriteRemovedAlertMessage,

@@ -6,7 +6,6 @@ using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.WPF;
 using tordaVel.Models;
 using tordaVel.UI.Views;
-using tordaVel.UI.Screens;
 using tordaVel.UI.Controllers;
 
 namespace tordaVel.UI.Controllers
@@ -27,16 +26,11 @@ namespace tordaVel.UI.Controllers
         {
             get
             {
-                // Resolved lazily and cached on first access. A SerializablePlaylist is looked up
-                // again by its Key through PlaylistManager so edits reach the managed instance.
-                // Null means the playlist cannot be edited here, and every action below checks for
-                // it.
+                // Resolved lazily and cached on first access. Null means the playlist cannot be
+                // edited here, and every action below checks for it.
                 if(dynamicPlaylist == null)
                 {
                     dynamicPlaylist = playlist as DynamicPlaylist;
-
-                    if(dynamicPlaylist == null && playlist is SerializablePlaylist)
-                        dynamicPlaylist = PlaylistManager.Instance.GetPlaylist(playlist.Key) as DynamicPlaylist;
                 }
 
                 return dynamicPlaylist;
@@ -71,6 +65,16 @@ namespace tordaVel.UI.Controllers
 
                             if(this.Playlist.CanEdit)
                             {
+                                var addSongs = new System.Windows.Controls.MenuItem {
+                                    Header = Strings.AddSongsButtonTitle
+                                };
+
+                                addSongs.Click += (a, b) => {
+                                    this.AddPlaylistItems();
+                                };
+
+                                menu.Items.Add(addSongs);
+
                                 if(hasItems)
                                 {
                                     var clear = new System.Windows.Controls.MenuItem {
@@ -83,6 +87,32 @@ namespace tordaVel.UI.Controllers
 
                                     menu.Items.Add(clear);
                                 }
+                            }
+
+                            if(this.Playlist.CanRename)
+                            {
+                                var rename = new System.Windows.Controls.MenuItem {
+                                    Header = Strings.RenameButtonTitle
+                                };
+
+                                rename.Click += (a, b) => {
+                                    this.RenamePlaylist();
+                                };
+
+                                menu.Items.Add(rename);
+                            }
+
+                            if(this.Playlist.CanDelete)
+                            {
+                                var delete = new System.Windows.Controls.MenuItem {
+                                    Header = Strings.DeleteButtonTitle
+                                };
+
+                                delete.Click += (a, b) => {
+                                    this.DeletePlaylist();
+                                };
+
+                                menu.Items.Add(delete);
                             }
 
                             // The menu is anchored to the clicked control so it opens next to the
@@ -168,14 +198,25 @@ namespace tordaVel.UI.Controllers
             }
         }
 
+        /// <summary>
+        /// The field starts with the playlist's current name.
+        /// </summary>
         void PromptForPlaylistName(System.Action<string> resultHandler)
         {
-            this.Open(new Alert
+            this.PromptForText(Strings.PlaylistNamePromptTitle, this.Playlist.Name, resultHandler);
+        }
+
+        /// <summary>
+        /// Opens the add-songs window over the playlist; its changes are saved when it closes.
+        /// </summary>
+        void PresentAddSongsController()
+        {
+            var controller = new PlaylistEditController(this.DynamicPlaylist)
             {
-                Title = "TODO",
-                Message = "Coming soon...",
-                PrimaryButton = "OK"
-            });
+                Owner = System.Windows.Window.GetWindow(this)
+            };
+            controller.ShowDialog();
+            controller.Finalise();
         }
 
         #region Lifecycle
@@ -362,7 +403,7 @@ namespace tordaVel.UI.Controllers
                     }
                 };
 
-                this.Open(alert);
+                alert.Open(this);
             }
         }
 
@@ -411,11 +452,31 @@ namespace tordaVel.UI.Controllers
                     }
                 };
 
-                this.Open(alert);
+                alert.Open(this);
             }
         }
 
         #endregion
+        #endregion
+
+        #region ISortableListController
+
+        /// <summary>
+        /// Moves the item within the playlist and saves the new order.
+        /// </summary>
+        public void RowMoved(RowPath fromPath, RowPath toPath)
+        {
+            if(this.DynamicPlaylist != null)
+            {
+                var items = this.DynamicPlaylist.Items;
+                var item = items[fromPath.Row];
+
+                items.RemoveAt(fromPath.Row);
+                items.Insert(toPath.Row, item);
+                this.DynamicPlaylist.FinaliseChanges();
+            }
+        }
+
         #endregion
 
         #region IListViewDataSource

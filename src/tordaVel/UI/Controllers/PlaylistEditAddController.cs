@@ -10,5 +10,18 @@ namespace tordaVel.UI.Controllers
         protected PlaylistEditAddController()
         {
         }
+
+        /// <summary>
+        /// The playlist being edited, taken from the PlaylistEditController window this screen sits
+        /// in; it is set when the screen loads, before its data loads.
+        /// </summary>
+        protected DynamicPlaylist Playlist { get; private set; }
+
+        public override void ViewDidLoadShared()
+        {
+            Playlist = (System.Windows.Window.GetWindow(this) as PlaylistEditController)?.Playlist;
+
+            base.ViewDidLoadShared();
+        }
     }
 }

@@ -29,6 +29,11 @@ namespace tordaVel.UI.Controllers
             PersistData(songs);
         }
         
+        private void PersistData(List<ISong> songs)
+        {
+            Songs = songs;
+        }
+
         protected List<ISong> Songs
         {
             get { return songs; }

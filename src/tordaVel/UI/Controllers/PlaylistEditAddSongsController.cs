@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using WelbeBex.Icons;
 using WelbeBex.Xplat.UI;
+using WelbeBex.Xplat.UI.WPF;
 
 namespace tordaVel.UI.Controllers
 {
@@ -212,6 +213,24 @@ namespace tordaVel.UI.Controllers
                 visibleRow.TextLabel.TextColour = visibleRow.TextLabel.TextColour.WithAlpha(0.25);
                 visibleRow.DetailTextLabel.TextColour = visibleRow.DetailTextLabel.TextColour.WithAlpha(0.25);
             }
+        }
+
+        /// <summary>
+        /// Stacks the header buttons one under another, in the order given.
+        /// </summary>
+        private IView CreateListHeaderAccessoryView(params ListHeaderButton[] buttons)
+        {
+            return this.CreateView<XContainerView>(view =>
+            {
+                view.Height = buttons.Sum(button => button.Height);
+
+                foreach (var button in buttons)
+                {
+                    view.RowDefinitions.Add(new System.Windows.Controls.RowDefinition { Height = new GridLength(button.Height) });
+                    System.Windows.Controls.Grid.SetRow(button, view.RowDefinitions.Count - 1);
+                    view.Children.Add(button);
+                }
+            });
         }
 
         private void OnAddAllSongsActivated()

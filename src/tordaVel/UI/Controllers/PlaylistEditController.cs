@@ -1,7 +1,6 @@
 using System.Net.Http;
 using System.Net.Http.Headers;
 
-using WelbeBex.Xplat.OS;
 using WelbeBex.Xplat.UI;
 
 using System.Windows;
@@ -10,7 +9,6 @@ using WelbeBex.Xplat.UI.WPF;
 using tordaVel.Models;
 using WelbeBex.Icons;
 using tordaVel.UI;
-using WelbeBex.Xplat.Networking;
 using System.Runtime.CompilerServices;
 using MahApps.Metro.Controls;
 
@@ -22,6 +20,22 @@ namespace tordaVel.UI.Controllers
     public class PlaylistEditController : WindowController
     {
         public DynamicPlaylist Playlist { get; private set; }
+
+        public PlaylistEditController(DynamicPlaylist playlist)
+        {
+            Playlist = playlist;
+        }
+
+        /// <summary>
+        /// The add screens run in their own navigation stack, rooted at the song list; they reach
+        /// Playlist through this window.
+        /// </summary>
+        public override void ViewDidLoadNative()
+        {
+            base.ViewDidLoadNative();
+
+            View.AsNative<XContainerView>().Children.Add(new NavigationController(new PlaylistEditAddSongsController()));
+        }
 
         /// <summary>
         /// Applies the pending edits to the playlist; Playlist must be set first.

@@ -26,18 +26,25 @@ namespace tordaVel.UI.Controllers
         }
 
         /// <summary>
-        /// The result handler is never called here, so a playlist is never created from the add
-        /// button at present.
+        /// The result handler is called only when a name is confirmed; cancelling creates no
+        /// playlist.
         /// </summary>
         private void PromptForPlaylistName(Action<string> resultHandler)
         {
-            var alert = new Alert()
+            this.PromptForText(Strings.PlaylistNamePromptTitle, "", resultHandler);
+        }
+
+        /// <summary>
+        /// Opens the add-songs window over the playlist; its changes are saved when it closes.
+        /// </summary>
+        private void PresentAddSongsController(DynamicPlaylist playlist)
+        {
+            var controller = new PlaylistEditController(playlist)
             {
-                Title = "TODO",
-                Message = "Coming soon...",
-                PrimaryButton = "OK",
+                Owner = System.Windows.Window.GetWindow(this)
             };
-            alert.Open(this);
+            controller.ShowDialog();
+            controller.Finalise();
         }
 
         #region ListController
@@ -149,6 +156,21 @@ namespace tordaVel.UI.Controllers
             }
 
             BindNativeListViewRow(playlist, (ListViewRow)row);
+        }
+        /// <summary>
+        /// Moves the playlist within the list and saves every playlist's new position.
+        /// </summary>
+        public void RowMoved(RowPath fromPath, RowPath toPath)
+        {
+            var playlist = Data[fromPath.Row];
+            Data.RemoveAt(fromPath.Row);
+            Data.Insert(toPath.Row, playlist);
+
+            for (var i = 0; i < Data.Count; i++)
+            {
+                Data[i].SortOrder = i;
+            }
+            PlaylistManager.Instance.SaveSortOrder(Data);
         }
         public override void OnRowActioned(RowPath rowPath)
         {

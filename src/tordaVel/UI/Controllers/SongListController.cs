@@ -135,6 +135,10 @@ namespace tordaVel.UI.Controllers
 
         protected override async Task<List<ISong>> LoadData()
         {
+            // Songs given to the constructor are shown as they are; otherwise the whole library.
+            if (Songs != null)
+                return Songs;
+
             List<IAudioMedia> allMedia = await DatabaseManager.Instance.SelectAllDownloadedMediaAsync();
 
             List<ISong> songs = new List<ISong>(allMedia.Count);
@@ -220,8 +224,8 @@ namespace tordaVel.UI.Controllers
             // the order the list shows.
             List<ISong> songs = new List<ISong>();
             foreach (var group in SongGroups)
-                foreach (var song in group.Value)
-                    songs.Add(song);
+                foreach (var groupSong in group.Value)
+                    songs.Add(groupSong);
 
             var playlist = new NowPlayingPlaylist(Title, songs);
             var song = SongGroups.ElementAt(rowPath.Section).Value[rowPath.Row];

@@ -168,6 +168,13 @@ namespace tordaVel.UI.Controllers
 			alert.Open(this);
 		}
 
+		protected override void OnActivated(EventArgs e)
+		{
+			base.OnActivated(e);
+
+			DidBecomeActive();
+		}
+
 		/// <summary>
 		/// Uploads tracked statistics on every activation, but only the main window refreshes
 		/// playlists.

@@ -4,6 +4,7 @@ using System.Windows.Media;
 using WelbeBex.Icons;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.WPF;
+using Size = System.Windows.Size;
 
 namespace tordaVel.UI.Views {
     /// <summary>

@@ -1,7 +1,6 @@
 using MahApps.Metro.Controls;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.WPF;
-using WelbeBex.Xplat.UI.WPF.Native;
 
 namespace tordaVel.UI.Views {
     /// <summary>

@@ -6,7 +6,6 @@ using tordaVel.Models;
 using WelbeBex.Icons;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.WPF;
-using WelbeBex.Xplat.Core;
 
 namespace tordaVel.UI.Views {
     /// <summary>
@@ -82,7 +81,7 @@ namespace tordaVel.UI.Views {
             if (progress.Media != null) {
                 // Track percent is rounded for the detail text, e.g. 66.6 shows as 67.
                 var roundedPercent = (int)Math.Round ((double)progress.MediaPercentCompleted);
-                DetailTextLabel.Text = string.Format (UI.Strings.DownloadItemProgressLabel, roundedPercent, progress.Media.Title);
+                DetailTextLabel.Text = string.Format (Strings.DownloadItemProgressLabel, roundedPercent, progress.Media.Title);
             } else {
                 DetailTextLabel.Text = "";
             }

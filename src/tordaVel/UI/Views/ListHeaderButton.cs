@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.WPF;
-using WelbeBex.Xplat.UI.WPF.Native;
 
 namespace tordaVel.UI.Views {
     /// <summary>

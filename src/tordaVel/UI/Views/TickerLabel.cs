@@ -1,6 +1,5 @@
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.WPF;
-using WelbeBex.Xplat.UI.WPF.Native;
 
 namespace tordaVel.UI.Views {
     /// <summary>

@@ -4,7 +4,6 @@ using System.Windows.Media;
 using MahApps.Metro.Controls;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.WPF;
-using WelbeBex.Xplat.UI.WPF.Native;
 
 namespace tordaVel.UI.Views {
     /// <summary>
@@ -99,16 +98,17 @@ namespace tordaVel.UI.Views {
         }
 
         /// <summary>
-        /// ValueChanged fires for code and user changes alike and always reports animated as true.
+        /// ValueChanged fires for code and user changes alike and always reports them as from the
+        /// user.
         /// </summary>
         void OnChecked (object sender, RoutedEventArgs e)
         {
-            ValueChanged?.Invoke (this, new ToggleSwitchValueChangedEventArgs (on: true, animated: true));
+            ValueChanged?.Invoke (this, new ToggleSwitchValueChangedEventArgs (on: true, isFromUserInteraction: true));
         }
 
         void OnUnchecked (object sender, RoutedEventArgs e)
         {
-            ValueChanged?.Invoke (this, new ToggleSwitchValueChangedEventArgs (on: false, animated: true));
+            ValueChanged?.Invoke (this, new ToggleSwitchValueChangedEventArgs (on: false, isFromUserInteraction: true));
         }
 
         public event EventHandler<ToggleSwitchValueChangedEventArgs> ValueChanged;
