@@ -31,9 +31,10 @@ namespace tordaVel
 
         public void ResetDatabase()
         {
-            // Only the synchronous connection is disposed before the file is deleted.
-            // EnsureDatabase then copies in the default library and reopens both connections.
+            // Both connections are closed before the file is deleted, since an open one keeps the
+            // file in use. EnsureDatabase then copies in the default library and reopens both.
             database.Dispose();
+            databaseAsync.CloseAsync().Wait();
             File.Delete(databasePath);
             EnsureDatabase();
         }

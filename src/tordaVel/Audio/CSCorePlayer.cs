@@ -5,7 +5,6 @@ using CSCore;
 using CSCore.Codecs;
 using CSCore.DMO.Effects;
 using CSCore.SoundOut;
-using CSCore.Streams.Effects;
 using Timer = System.Timers.Timer;
 
 namespace tordaVel.Audio

@@ -1,4 +1,3 @@
-using HockeyApp;
 using Plugin.GoogleAnalytics;
 using tordaVel.Models;
 using System;

@@ -603,7 +603,9 @@ namespace tordaVel.UI.Controllers
 
 			if (user != null)
 			{
-				// API authenticated
+				// API authenticated. The last remembered user is read before this one replaces it,
+				// to tell whether the library belongs to someone else.
+				cachedUser = User.CachedUser;
 				User.SetAuthenticatedUser(user, true);
 
 				if (cachedUser != null)

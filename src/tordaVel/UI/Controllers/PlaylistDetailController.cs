@@ -176,8 +176,13 @@ namespace tordaVel.UI.Controllers
         {
             if(this.Playlist.CanEdit)
             {
-                // A new handler is attached each time the row is bound. If a row is bound more
-                // than once, it may end up with several handlers.
+                // The list view reuses rows: the handler is attached once, on the row's first
+                // bind, and acts on the item the row shows when it is clicked.
+                var isFirstBind = row.Tag == null;
+                row.Tag = item;
+                if(!isFirstBind)
+                    return;
+
                 row.MouseUp += (sender, e) => {
                     var menu = this.CreateMenu();
 
@@ -187,7 +192,7 @@ namespace tordaVel.UI.Controllers
                     };
 
                     remove.Click += (a, b) => {
-                        this.RemovePlaylistItem(item);
+                        this.RemovePlaylistItem((IAudioMedia) row.Tag);
                     };
 
                     menu.Items.Add(remove);
