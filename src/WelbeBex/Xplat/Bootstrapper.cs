@@ -16,12 +16,12 @@ namespace WelbeBex.Xplat
 			public IHostInfo HostInfo { get; set; }
 
 			/// <summary>
-			/// Folder of the bundled images, relative to the working folder.
+			/// Folder of the bundled images, relative to the program's folder.
 			/// </summary>
 			public string BundledImagesBasePath { get; set; }
 
 			/// <summary>
-			/// Folder of the bundled fonts, relative to the working folder.
+			/// Folder of the bundled fonts, relative to the program's folder.
 			/// </summary>
 			public string BundledFontsBasePath { get; set; }
 		}

@@ -19,7 +19,7 @@ namespace tordaVel.UI.Controllers
         {
 	        return await Task.Run(() =>
             {
-                var ranges = BPMRange.All;
+                var ranges = new List<BPMRange>(BPMRange.All);
                 // The ranges' song lists are cleared before refilling so songs are not added twice
                 // on a reload.
                 ranges.ForEach((range) => range.Songs.Clear());

@@ -54,6 +54,10 @@ namespace tordaVel.UI.Controllers
 
         void OnLoaded(object sender, RoutedEventArgs e)
         {
+            // A screen shown again on Back kept its view and handlers while it was covered.
+            if (view != null)
+                return;
+
             // The content view exists only after Loaded fires, so View is null until then.
             view = new XContainerView();
             Children.Add(view);
@@ -72,6 +76,11 @@ namespace tordaVel.UI.Controllers
 
         void OnUnloaded(object sender, RoutedEventArgs e)
         {
+            // A screen covered by a pushed one stays in its navigation stack and comes back on
+            // Back, so it is only torn down once it has left the stack.
+            if (NavigationController?.ViewControllers.Contains(this) == true)
+                return;
+
             // Teardown mirrors load in reverse: disappear first, then unload.
             ViewWillDisappearShared(false);
             ViewWillDisappearNative(false);

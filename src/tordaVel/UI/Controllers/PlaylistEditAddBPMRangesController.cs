@@ -23,7 +23,7 @@ namespace tordaVel.UI.Controllers
             {
                 // The range objects' Songs lists are cleared and refilled on every load, so
                 // earlier results do not pile up.
-                var ranges = BPMRange.All;
+                var ranges = new List<BPMRange>(BPMRange.All);
 
                 ranges.ForEach(
                     range => { range.Songs.Clear(); });
