@@ -194,6 +194,7 @@ namespace tordaVel
 					{
 						// Nothing to download.
 						log.Info("Nothing to download.");
+						this.IsDownloading = false;
 						return;
 					}
 
@@ -219,6 +220,7 @@ namespace tordaVel
 							// No more undownloaded media.
 							this.lastPlaylist = null;
 							this.lastMedia = null;
+							this.IsDownloading = false;
 							this.OnDownloadCompleted();
 						}
 					}

@@ -46,7 +46,7 @@ namespace tordaVel.Tests
 		}
 
 		[Fact]
-		public async Task TheRememberedUserSurvivesARestartKeepsItsLoginTimeOfflineAndIsGoneAfterSignOut()
+		public async Task TheRememberedUserSurvivesARestartKeepsItsLoginTimeOfflineAndOutlivesSignOutUnlikeTheCredentials()
 		{
 			var user = await User.Authenticate(ApiServerFixture.Username, ApiServerFixture.Password);
 			try
@@ -69,10 +69,10 @@ namespace tordaVel.Tests
 				Assert.Same(cached, User.AuthenticatedUser);
 				Assert.Equal(signedIn, User.CachedUser.LastSuccessfulLogin);
 
-				// Signing out leaves nothing to sign back in with.
+				// Signing out leaves nothing to sign back in with, but remembers whose library it is.
 				User.SetAuthenticatedUser(null, remember: false);
 				Assert.Null(User.AuthenticatedUser);
-				Assert.Null(User.CachedUser);
+				Assert.Equal(101, User.CachedUser.ID);
 				Assert.Null(Settings.Username);
 				Assert.Null(Settings.Password);
 			}

@@ -76,8 +76,8 @@ namespace tordaVel.Models
 
 		/// <summary>
 		/// Remembering stamps the user's last successful sign-in and keeps it as the cached user.
-		/// Setting no user without remembering forgets the cached user and the stored credentials,
-		/// so that nothing is left to sign back in with.
+		/// Setting no user without remembering forgets the stored credentials, so that nothing is
+		/// left to sign back in with; the cached user stays, to tell whose library is on disk.
 		/// </summary>
 		public static void SetAuthenticatedUser(User user, bool remember)
 		{
@@ -91,7 +91,6 @@ namespace tordaVel.Models
 			}
 			else if (user == null && !remember)
 			{
-				SettingsStore.SetSecureString(CachedUserKey, null);
 				Settings.Username = null;
 				Settings.Password = null;
 			}
