@@ -54,9 +54,10 @@ namespace tordaVel.UI.Controllers
 
         void OnLoaded(object sender, RoutedEventArgs e)
         {
-            // A screen shown again on Back kept its view and handlers while it was covered.
+            // A screen shown again on Back is built afresh: its old content view goes, and the
+            // load sequence below runs again.
             if (view != null)
-                return;
+                Children.Remove(view);
 
             // The content view exists only after Loaded fires, so View is null until then.
             view = new XContainerView();
@@ -76,11 +77,8 @@ namespace tordaVel.UI.Controllers
 
         void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            // A screen covered by a pushed one stays in its navigation stack and comes back on
-            // Back, so it is only torn down once it has left the stack.
-            if (NavigationController?.ViewControllers.Contains(this) == true)
-                return;
-
+            // Runs whenever the screen leaves the window, whether covered by a pushed screen or
+            // dropped from its navigation stack, so it leaves nothing in the shared bar.
             // Teardown mirrors load in reverse: disappear first, then unload.
             ViewWillDisappearShared(false);
             ViewWillDisappearNative(false);
@@ -88,11 +86,6 @@ namespace tordaVel.UI.Controllers
             ViewDidDisappearNative(false);
             ViewDidUnloadShared();
             ViewDidUnloadNative();
-
-            // Both handlers are detached, so a control loaded a second time does not run this
-            // sequence again.
-            Loaded -= OnLoaded;
-            Unloaded -= OnUnloaded;
         }
 
         #region IViewController implementation

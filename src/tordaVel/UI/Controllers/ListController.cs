@@ -119,6 +119,9 @@ namespace tordaVel.UI.Controllers
 
                 if (headerAccessory != null)
                 {
+                    // A screen loaded again on Back reuses its cached accessory, which the header
+                    // of its old view still holds.
+                    (headerAccessory.AsNative().Parent as System.Windows.Controls.Panel)?.Children.Remove(headerAccessory.AsNative());
                     listHeader.Children.Add(headerAccessory.AsNative());
                     listView.HeaderView.AsNative().Height += headerAccessory.Height;
                 }
@@ -185,12 +188,13 @@ namespace tordaVel.UI.Controllers
         #region Search
 
         /// <summary>
-        /// The mask and controller are created lazily on first use. Later calls reuse the mask, and
-        /// a new controller is created after each dismissal because DismissSearch clears the field.
+        /// The mask and controller are created lazily on first use. Later calls reuse the mask until
+        /// the screen loads a new view, and a new controller is created after each dismissal
+        /// because DismissSearch clears the field.
         /// </summary>
         public void PresentSearch(Action completion = null)
         {
-            if (searchMask == null)
+            if (searchMask?.Parent != View.AsNative())
             {
                 searchMask = this.CreateView<XContainerView>(view =>
                 {

@@ -109,8 +109,8 @@ namespace tordaVel.UI.Controllers
             }
         }
         /// <summary>
-        /// Built once on first read; the buttons keep their handlers until ViewDidUnloadShared
-        /// detaches them.
+        /// Built on the first read after each load; ViewDidUnloadShared detaches the buttons'
+        /// handlers and drops them, so a load after Back builds them again.
         /// </summary>
         protected override IView ListHeaderAccessoryView
         {
@@ -174,6 +174,7 @@ namespace tordaVel.UI.Controllers
             {
                 addBPMRangesButton.Actioned -= OnAddBPMRangesActivated;
             }
+            listHeaderAccessoryView = null;
 
             base.ViewDidUnloadShared();
         }
