@@ -65,8 +65,9 @@ namespace tordaVel
                 // forward and exits without starting WPF.
                 if (!mutex.WaitOne(0, false)) {
                     // The lookup is by process name, so a renamed executable finds nothing and the
-                    // second copy just exits.
-                    var runningProcess = Process.GetProcessesByName("tordaVel").FirstOrDefault();
+                    // second copy just exits. This copy's own process, which has no window yet, is
+                    // skipped.
+                    var runningProcess = Process.GetProcessesByName("tordaVel").FirstOrDefault(process => process.Id != Process.GetCurrentProcess().Id);
                     if (runningProcess != null) {
                         IntPtr handle = runningProcess.MainWindowHandle;
                         // Nine is the SW_RESTORE show command, which un-minimises the existing

@@ -181,10 +181,9 @@ namespace tordaVel.UI.Controllers
             var pl = Data[rowPath.Row];
             if (pl is PlayAllPlaylist || (pl is SubscriptionPlaylist spl && spl.IsAggregate))
             {
-                // Playback is only restarted when the current playlist's key is not
-                // "PlayAllPlaylist" or nothing is playing; otherwise the player opens on what is
-                // already playing.
-                if (PlaybackManager.Instance.CurrentPlaylist?.Key != "PlayAllPlaylist" || !PlaybackManager.Instance.IsPlaying)
+                // Playback is restarted unless Play All is tapped while Play All (key
+                // "PlayAllPlaylist") is already playing; then the player opens on what is playing.
+                if (!(pl is PlayAllPlaylist && PlaybackManager.Instance.CurrentPlaylist?.Key == "PlayAllPlaylist" && PlaybackManager.Instance.IsPlaying))
                 {
                     // Either "Play All" or an aggregate station
                     var plist = new NowPlayingPlaylist(pl.Name,
