@@ -93,6 +93,7 @@ namespace tordaVel.Tests
 		public async Task PlaysInOrderFromTheChosenItemAndWrapsBothWaysInRepeat()
 		{
 			await SignIn();
+			Settings.AudioCompressorSettingsKey = "quiet-shop";
 			var manager = PlaybackManager.Instance;
 			var tracks = Tracks("morning-light.mp3", "city-walk.mp3", "night-drive.mp3");
 			var playlist = new NowPlayingPlaylist("Late Shift", tracks, repeatEnabled: true);
@@ -109,9 +110,11 @@ namespace tordaVel.Tests
 			Assert.Equal("night-drive.mp3", Step(() => manager.PlayPlaylist(playlist, tracks[2])));
 			Assert.Same(playlist, manager.CurrentPlaylist);
 
-			// Play applies the current preset: without one of the user's, the player's own defaults.
+			// Play applies the user's preset that the settings chose.
+			var preset = User.AuthenticatedUser.AudioCompressorSettings.Single();
+			var values = new[] { preset.Threshold, preset.Ratio, preset.Attack, preset.Release, preset.OutputGain };
 			foreach (CompressorSetting setting in Enum.GetValues(typeof(CompressorSetting)))
-				Assert.Equal(manager.Compressor.GetNativeDefaultValue(setting), manager.Compressor.GetNativeValue(setting), 3);
+				Assert.Equal(values[(int)setting], manager.Compressor.GetValue(setting), 3);
 		}
 
 		[Fact]
