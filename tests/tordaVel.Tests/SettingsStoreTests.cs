@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using WelbeBex.Xplat.Windows;
 using Xunit;
 
@@ -35,6 +36,34 @@ namespace tordaVel.Tests
 
 			reopened.SetSecureString(key + "p", null);
 			Assert.Null(new WindowsSettingsStore().GetSecureString(key + "p"));
+		}
+
+		[Fact]
+		public void ASwitchReadFromSeveralThreadsAtOnceIsAlwaysThere()
+		{
+			var key = "Test-" + Guid.NewGuid().ToString("N");
+			var store = new WindowsSettingsStore();
+			store.SetBool(key, true, true);
+
+			var misses = 0;
+			var threads = new Thread[3];
+			for (int i = 0; i < threads.Length; i++) {
+				threads[i] = new Thread(() => {
+					for (int n = 0; n < 1000; n++) {
+						try {
+							if (store.GetBool(key) != true)
+								Interlocked.Increment(ref misses);
+						} catch (NullReferenceException) {
+							Interlocked.Increment(ref misses);
+						}
+					}
+				});
+				threads[i].Start();
+			}
+			foreach (var thread in threads)
+				thread.Join();
+
+			Assert.Equal(0, misses);
 		}
 	}
 }

@@ -18,6 +18,12 @@ namespace WelbeBex.Xplat.Windows
 		/// </summary>
 		private const string SecurePrefix = "~!~!~!~";
 
+		/// <summary>
+		/// Serialises every key access: under Mono, disposing one handle marks the key deleted for
+		/// the other open handles, so reads on two threads at once could get null.
+		/// </summary>
+		static readonly object registryLock = new object ();
+
 		#region GET/SET
 
 		public string GetString(string key, string defaultValue = null)
@@ -27,6 +33,7 @@ namespace WelbeBex.Xplat.Windows
 
 			string result = null;
 
+			lock (registryLock)
 			using (var hkey = GetRegistryKey ())
 				result = (string)hkey.GetValue (key, defaultValue);
 
@@ -45,6 +52,7 @@ namespace WelbeBex.Xplat.Windows
 				return;
 			}
 
+			lock (registryLock)
 			using (var hkey = GetRegistryKey ()) {
 				hkey.SetValue (key, value, RegistryValueKind.String);
 				WriteToStore (hkey, synchronously);
@@ -58,6 +66,7 @@ namespace WelbeBex.Xplat.Windows
 
 			string result = null;
 
+			lock (registryLock)
 			using (var hkey = GetRegistryKey ()) {
 				// Secure values are stored as binary DPAPI output; a missing or zero-length value
 				// yields the default.
@@ -81,6 +90,7 @@ namespace WelbeBex.Xplat.Windows
 			RemoveSecureString (key);
 
 			if (value != null) {
+				lock (registryLock)
 				using (var hkey = GetRegistryKey ()) {
 					var data = ProtectedData.Protect (Encoding.UTF8.GetBytes (value), null, DataProtectionScope.CurrentUser);
 					hkey.SetValue (SecurePrefix + key, data, RegistryValueKind.Binary);
@@ -101,6 +111,7 @@ namespace WelbeBex.Xplat.Windows
 			// Checked first so an absent key returns the caller's default, including null, instead
 			// of a cast of a missing value.
 			if (Contains (key)) {
+				lock (registryLock)
 				using (var hkey = GetRegistryKey ())
 					result = ((int)hkey.GetValue (key, (defaultValue == true) ? 1 : 0)) == 1;
 			}
@@ -118,6 +129,7 @@ namespace WelbeBex.Xplat.Windows
 				return;
 			}
 
+			lock (registryLock)
 			using (var hkey = GetRegistryKey ()) {
 				hkey.SetValue (key, value.Value ? 1 : 0, RegistryValueKind.DWord);
 				WriteToStore (hkey, synchronously);
@@ -132,6 +144,7 @@ namespace WelbeBex.Xplat.Windows
 			int? result = null;
 
 			if (Contains (key)) {
+				lock (registryLock)
 				using (var hkey = GetRegistryKey ())
 					result = (int)hkey.GetValue (key, defaultValue);
 			}
@@ -149,6 +162,7 @@ namespace WelbeBex.Xplat.Windows
 				return;
 			}
 
+			lock (registryLock)
 			using (var hkey = GetRegistryKey ()) {
 				hkey.SetValue (key, value, RegistryValueKind.DWord);
 				WriteToStore (hkey, synchronously);
@@ -163,6 +177,7 @@ namespace WelbeBex.Xplat.Windows
 			long? result = null;
 
 			if (Contains (key)) {
+				lock (registryLock)
 				using (var hkey = GetRegistryKey ())
 					result = (long)hkey.GetValue (key, defaultValue);
 			}
@@ -180,6 +195,7 @@ namespace WelbeBex.Xplat.Windows
 				return;
 			}
 
+			lock (registryLock)
 			using (var hkey = GetRegistryKey ()) {
 				hkey.SetValue (key, value, RegistryValueKind.QWord);
 				WriteToStore (hkey, synchronously);
@@ -194,6 +210,7 @@ namespace WelbeBex.Xplat.Windows
 			float? result = null;
 
 			if (Contains (key)) {
+				lock (registryLock)
 				using (var hkey = GetRegistryKey()) {
 					// Floats and doubles are stored as strings; a value that fails to parse reads
 					// as the default.
@@ -218,6 +235,7 @@ namespace WelbeBex.Xplat.Windows
 				return;
 			}
 
+			lock (registryLock)
 			using (var hkey = GetRegistryKey ()) {
 				// The round-trip "R" format keeps every digit, e.g. 0.1f is written so it parses
 				// back to the same float.
@@ -234,6 +252,7 @@ namespace WelbeBex.Xplat.Windows
 			double? result = null;
 
 			if (Contains (key)) {
+				lock (registryLock)
 				using (var hkey = GetRegistryKey()) {
 					var resultStr = (string)hkey.GetValue (key, "");
 					double doubleValue;
@@ -256,6 +275,7 @@ namespace WelbeBex.Xplat.Windows
 				return;
 			}
 
+			lock (registryLock)
 			using (var hkey = GetRegistryKey ()) {
 				hkey.SetValue (key, value.Value.ToString ("R"), RegistryValueKind.String);
 				WriteToStore (hkey, synchronously);
@@ -269,6 +289,7 @@ namespace WelbeBex.Xplat.Windows
 
 			var result = new List<string> ();
 
+			lock (registryLock)
 			using (var hkey = GetRegistryKey ())
 				result = new List<String>((string[])(hkey.GetValue (key, defaultValue) ?? new string[0]));
 
@@ -285,6 +306,7 @@ namespace WelbeBex.Xplat.Windows
 				return;
 			}
 
+			lock (registryLock)
 			using (var hkey = GetRegistryKey ()) {
 				hkey.SetValue (key, value, RegistryValueKind.MultiString);
 				WriteToStore (hkey, synchronously);
@@ -298,6 +320,7 @@ namespace WelbeBex.Xplat.Windows
 			if (key == null)
 				throw new ArgumentNullException (nameof (key));
 
+			lock (registryLock)
 			using (var hkey = GetRegistryKey ()) {
 				return hkey.GetValue (key) != null;
 			}
@@ -308,6 +331,7 @@ namespace WelbeBex.Xplat.Windows
 			if (key == null)
 				throw new ArgumentNullException (nameof (key));
 			
+			lock (registryLock)
 			using (var hkey = GetRegistryKey ()) {
 				// False means deleting a value that does not exist is not an error.
 				hkey.DeleteValue (key, false);
@@ -330,6 +354,7 @@ namespace WelbeBex.Xplat.Windows
 		/// </summary>
 		public void Clear(bool synchronously = false)
 		{
+			lock (registryLock)
 			using (var hkey = GetRegistryKey()) {
 				var subkeys = hkey.GetValueNames ();
 
@@ -342,6 +367,7 @@ namespace WelbeBex.Xplat.Windows
 
 		public void ClearSecureStrings()
 		{
+			lock (registryLock)
 			using (var hkey = GetRegistryKey()) {
 				var subkeys = hkey.GetValueNames ();
 
