@@ -47,13 +47,19 @@ namespace tordaVel.Tests
 
 			var misses = 0;
 			var threads = new Thread[3];
-			for (int i = 0; i < threads.Length; i++) {
-				threads[i] = new Thread(() => {
-					for (int n = 0; n < 1000; n++) {
-						try {
+			for (var i = 0; i < threads.Length; i++)
+			{
+				threads[i] = new Thread(() =>
+				{
+					for (var n = 0; n < 1000; n++)
+					{
+						try
+						{
 							if (store.GetBool(key) != true)
 								Interlocked.Increment(ref misses);
-						} catch (NullReferenceException) {
+						}
+						catch (NullReferenceException)
+						{
 							Interlocked.Increment(ref misses);
 						}
 					}
