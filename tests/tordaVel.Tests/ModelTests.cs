@@ -63,6 +63,9 @@ namespace tordaVel.Tests
 				Assert.Equal(30, cached.Client.MaximumUserCredentialCacheDays);
 				Assert.True(cached.License.Store.JukeboxEnabled);
 				Assert.Equal(signedIn, cached.LastSuccessfulLogin);
+				// Offline, only the password the service accepted signs the cached user in.
+				Assert.True(cached.IsPassword(ApiServerFixture.Password));
+				Assert.False(cached.IsPassword("wrong"));
 
 				// Signing in offline with the cached user must not renew its login time.
 				User.SetAuthenticatedUser(cached, remember: false);

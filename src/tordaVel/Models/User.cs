@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using WelbeBex.Xplat;
@@ -14,6 +15,7 @@ namespace tordaVel.Models
 	public class User
 	{
 		private const string CachedUserKey = "CachedUser";
+		private const string PasswordHashKey = "passwordHash";
 
 		/// <summary>
 		/// The JSON the user was built from; it is what the settings store keeps.
@@ -47,11 +49,35 @@ namespace tordaVel.Models
 
 		/// <summary>
 		/// Null when the API answers with no user; API and connection failures throw FriendlyError.
+		/// The password the API accepted is kept as a salted hash, for an offline sign-in to check.
 		/// </summary>
 		public static async Task<User> Authenticate(string username, string password)
 		{
 			var json = await HTTPClient.AuthenticateUser(username, password);
-			return json != null ? new User(json) : null;
+			if (json == null)
+				return null;
+
+			var salt = new byte[16];
+			using (var random = RandomNumberGenerator.Create())
+				random.GetBytes(salt);
+			json.SetString(PasswordHashKey, Convert.ToBase64String(salt) + ":" + HashPassword(password, salt));
+			return new User(json);
+		}
+
+		/// <summary>
+		/// Whether the password is the one the API last accepted for this user; a user without a
+		/// kept hash matches none.
+		/// </summary>
+		public bool IsPassword(string password)
+		{
+			var parts = data.GetString(PasswordHashKey)?.Split(':');
+			return parts != null && parts.Length == 2 && parts[1] == HashPassword(password, Convert.FromBase64String(parts[0]));
+		}
+
+		private static string HashPassword(string password, byte[] salt)
+		{
+			using (var pbkdf2 = new Rfc2898DeriveBytes(password, salt, 10000))
+				return Convert.ToBase64String(pbkdf2.GetBytes(32));
 		}
 
 		public static User AuthenticatedUser

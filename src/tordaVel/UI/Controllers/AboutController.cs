@@ -219,6 +219,7 @@ namespace tordaVel.UI.Controllers
 		public override void ViewDidUnloadShared()
 		{
 			tordavelLogoImage.Actioned -= OnTordaVelLogoActioned;
+			dravoLioLogoImage.Actioned -= OnOtherLogoActioned;
 			sellaLorLogoImage.Actioned -= OnOtherLogoActioned;
 			welbeBexLogoImage.Actioned -= OnOtherLogoActioned;
 			superpoweredLogoImage.Actioned -= OnOtherLogoActioned;

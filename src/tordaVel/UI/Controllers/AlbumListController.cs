@@ -121,8 +121,15 @@ namespace tordaVel.UI.Controllers
                 // Starts hidden so the artwork can fade in once it arrives.
                 view.Opacity = 0;
 
+                // The list view reuses rows: artwork that arrives after the row was bound to
+                // another album is dropped.
+                view.Tag = album;
+
                 album.GetArtwork(normalisedHeight, true, (image, source) =>
                 {
+                    if (view.Tag != album)
+                        return;
+
                     view.Image = image;
 
                     // Images from the memory cache appear at once; others fade in over half a

@@ -222,8 +222,9 @@ namespace tordaVel.UI.Controllers
                 Duration = new System.Windows.Duration(Constants.ViewControllerAnimationDuration)
             });
 
-            // The handler is added on every present and removed on every dismiss. Each present
-            // needs a matching dismiss, otherwise one click raises DismissSearch more than once.
+            // The handler is added on every present and removed on every dismiss. Focus can
+            // present the search again before a dismiss, so it is taken off first to be added once.
+            searchMask.MouseDown -= OnSearchMaskClick;
             searchMask.MouseDown += OnSearchMaskClick;
         }
 
@@ -298,7 +299,7 @@ namespace tordaVel.UI.Controllers
             loadSpinner.Start();
 
             // Loading waits one animation duration, presumably so the transition can finish first.
-            // The returned task is not awaited, so exceptions from LoadData are not seen here.
+            // The returned task is not awaited: BindData handles a failed LoadData itself.
             Async.DoAfter(Constants.ViewControllerAnimationDuration, () =>
             {
                 BindData();
@@ -348,7 +349,16 @@ namespace tordaVel.UI.Controllers
             // every reload.
             loadSpinner.Start();
 
-            Data = await LoadData();
+            try
+            {
+                Data = await LoadData();
+            }
+            catch (Exception ex)
+            {
+                // A failed load shows as an empty list, so the spinner stops and the label shows.
+                Log.Error("Couldn't load the list's data.", ex);
+                Data = new List<T>();
+            }
 
             loadSpinner.Stop();
 
@@ -413,9 +423,8 @@ namespace tordaVel.UI.Controllers
 
         public virtual int GetRowCount(int section)
         {
-            // Assumes Data is non-null. With a null Data the binder is still attached but the list
-            // stays hidden.
-            return Data.Count;
+            // With a null Data the binder is still attached but the list stays hidden, with no rows.
+            return Data?.Count ?? 0;
         }
 
         public virtual int GetRowHeight(RowPath rowPath)

@@ -529,8 +529,8 @@ namespace tordaVel.UI.Controllers
 
 				if (hasValidCachedUser)
 				{
-					// Ensure it's a match with the form
-					if (cachedUser != null && cachedUser.Username != null && cachedUser.Username.Equals(this.usernameField.Text))
+					// Ensure it's a match with the form, password too
+					if (cachedUser != null && cachedUser.Username != null && cachedUser.Username.Equals(this.usernameField.Text) && cachedUser.IsPassword(this.passwordField.Text))
 					{
 						int maxOfflineDays = cachedUser.Client.MaximumUserCredentialCacheDays;
 
@@ -561,7 +561,7 @@ namespace tordaVel.UI.Controllers
 						if (cachedUser == null || cachedUser.Username == null)
 							Log.Warning("No cached user. No cached login allowed.");
 						else
-							Log.Warning("Cached user found, but username doesn't match the form. No cached login allowed.");
+							Log.Warning("Cached user found, but username or password doesn't match the form. No cached login allowed.");
 					}
 				}
 

@@ -20,6 +20,7 @@ namespace tordaVel.UI.Controllers {
     public class MainWindowController : WindowController {
         private NavigationController listController;
         private IImageButton nowPlayingButton;
+        private bool isFirstLaunch;
         private readonly Dictionary<MenuItem, ViewController> controllerCache = new Dictionary<MenuItem, ViewController>();
 
         #region Constructors, Destructor & Finalizer
@@ -181,6 +182,8 @@ namespace tordaVel.UI.Controllers {
         public override void ViewDidLoadShared() {
             base.ViewDidLoadShared();
 
+            // Read before the flag is set, for the new-music alert.
+            isFirstLaunch = !Settings.HasBeenLaunched;
             Settings.HasBeenLaunched = true;
 
             PlaylistManager.Instance.NewPlaylistsAvailable += OnNewPlaylistsAvailable;
@@ -345,9 +348,8 @@ namespace tordaVel.UI.Controllers {
         #region Event handlers
 
         private void OnNewPlaylistsAvailable(object sender, PlaylistManager.NewPlaylistsAvailableEventArgs e) {
-            // HasBeenLaunched is set true in ViewDidLoadShared, so alerts are only raised once the
-            // main view has loaded.
-            if (Settings.HasBeenLaunched) { // Prevents it from showing up on first App launch
+            // HasBeenLaunched is read in ViewDidLoadShared, before it is set there.
+            if (!isFirstLaunch) { // Prevents it from showing up on first App launch
                 long downloadSize = 0;
                 foreach (SubscriptionPlaylist playlist in e.NewPlaylists) {
                     // Aggregate playlists are skipped, so songs they share with real playlists are

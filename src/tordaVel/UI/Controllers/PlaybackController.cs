@@ -914,10 +914,8 @@ namespace tordaVel.UI.Controllers {
          BindSettingValueLabel(CompressorSetting.Release);
          BindSettingValueLabel(CompressorSetting.OutputGain);
 
-         // Update selected preset
-         if (settingsPreset.Key != AudioCompressorSettings.PlayerDefault.Key) {
-            Settings.AudioCompressorSettingsKey = settingsPreset.Key;
-         }
+         // Update selected preset, the player default too, as the preferences do
+         Settings.AudioCompressorSettingsKey = settingsPreset.Key;
       }
 
       private void OnPlaybackStarted(object sender, PlaybackManager.PlaybackStateChangedEventArgs e) {

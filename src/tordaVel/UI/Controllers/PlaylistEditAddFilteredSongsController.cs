@@ -114,7 +114,7 @@ namespace tordaVel.UI.Controllers
             row.TextLabel.Text = song.Title;
             // The album and a dash are shown only when an album exists, for example "Album -
             // Artist" or just "Artist".
-            row.DetailTextLabel.Text = (song.Album != null ? song.Album + " - " : "") + song.Artist;
+            row.DetailTextLabel.Text = (!string.IsNullOrEmpty(song.Album) ? song.Album + " - " : "") + song.Artist;
             // Both branches set alpha explicitly because rows are reused, so a dimmed row must be
             // restored when it is bound to a song that is not in the playlist.
             if (Playlist.ContainsItem(song))

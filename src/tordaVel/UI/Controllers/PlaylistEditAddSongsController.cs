@@ -266,9 +266,8 @@ namespace tordaVel.UI.Controllers
         {
             var song = SongGroups.ElementAt(rowPath.Section).Value[rowPath.Row];
 
-            // An album of null is left out together with its separator; an empty album still adds
-            // the separator.
-            row.DetailTextLabel.Text = (song.Album != null ? song.Album + " - " : "") + song.Artist;
+            // A null or empty album is left out together with its separator.
+            row.DetailTextLabel.Text = (!string.IsNullOrEmpty(song.Album) ? song.Album + " - " : "") + song.Artist;
 
             row.TextLabel.Text = song.Title;
 

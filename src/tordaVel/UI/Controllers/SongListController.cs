@@ -215,7 +215,7 @@ namespace tordaVel.UI.Controllers
         {
             var song = SongGroups.ElementAt(rowPath.Section).Value[rowPath.Row];
             row.TextLabel.Text = song.Title;
-            row.DetailTextLabel.Text = (song.Album != null ? song.Album + " - " : "") + song.Artist;
+            row.DetailTextLabel.Text = (!string.IsNullOrEmpty(song.Album) ? song.Album + " - " : "") + song.Artist;
         }
 
         public override void OnRowActioned(RowPath rowPath)

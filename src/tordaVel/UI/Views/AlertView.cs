@@ -224,7 +224,10 @@ namespace tordaVel.UI.Views
         {
             // Closing runs OnClosing, which reports -1 to the completion unless a button closed
             // the alert first.
-            FindAlert(owner)?.Close();
+            if (afterDelay > 0)
+                Async.DoAfter(afterDelay, owner.Dispatcher, () => FindAlert(owner)?.Close());
+            else
+                FindAlert(owner)?.Close();
         }
 
         #endregion Public Methods
