@@ -218,7 +218,7 @@ namespace tordaVel
             // advertisement playlists that hold at least one song not yet downloaded.
             foreach (var record in this.Database.Query<PlaylistDAO>("SELECT * FROM playlists WHERE (source = ?1 OR source = ?2) AND isAggregate = 0 AND key IN (SELECT playlistKey from playlists_songs WHERE songID IN (select ID from songs WHERE isDownloaded = 0 and (source = ?1 OR source = ?2))) ORDER BY sortOrder, name", new object[] { (int)MediaSource.Subscription, (int)MediaSource.Advertisement }))
             {
-                playlists.Add(SubscriptionPlaylist.Create(record, false));
+                playlists.Add(SubscriptionPlaylist.Create(record, record.Source == (int)MediaSource.Advertisement));
             }
             return playlists;
         }
@@ -259,7 +259,7 @@ namespace tordaVel
 
         public int SelectPlayableSongCount()
         {
-            return this.Database.ExecuteScalar<int>($"SELECT COUNT(s.id) FROM songs AS s INNER JOIN playlists_songs as ps on s.id = ps.songID WHERE s.isDownloaded = 1 AND (s.source = {(int)MediaSource.Subscription} || s.source = {(int)MediaSource.MusicLibrary})");
+            return this.Database.ExecuteScalar<int>($"SELECT COUNT(s.id) FROM songs AS s INNER JOIN playlists_songs as ps on s.id = ps.songID WHERE s.isDownloaded = 1 AND (s.source = {(int)MediaSource.Subscription} OR s.source = {(int)MediaSource.MusicLibrary})");
         }
 
         public int SelectMediaCountForPlayList(IPlaylist playlist)
@@ -828,7 +828,9 @@ namespace tordaVel
 
         private Dictionary<string, long> SelectAllGenresAsDictionary()
         {
-            List<Genre> genres = this.SelectAllGenres();
+            // Every genre row is looked up, including those linked only to songs not yet
+            // downloaded, so a sync never inserts a second row for an existing name.
+            List<GenreDAO> genres = this.Database.Query<GenreDAO>("SELECT * FROM genres");
             Dictionary<string, long> genreLookup = new Dictionary<string, long>(genres.Count);
             foreach (var genre in genres)
             {

@@ -46,8 +46,8 @@ namespace tordaVel
 
 					if (LocationManager.Provider.AuthorisationStatus == AuthorisationStatus.Authorised)
 					{
-						latLon = $"{lastKnownLocation.Latitude}, {lastKnownLocation.Longitude}";
-						latLonAccuracy = lastKnownLocation.Accuracy > 0 ? lastKnownLocation.Accuracy.ToString() : "0";
+						latLon = FormattableString.Invariant($"{lastKnownLocation.Latitude}, {lastKnownLocation.Longitude}");
+						latLonAccuracy = lastKnownLocation.Accuracy > 0 ? lastKnownLocation.Accuracy.ToString(System.Globalization.CultureInfo.InvariantCulture) : "0";
 					}
 					else
 					{

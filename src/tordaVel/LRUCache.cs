@@ -11,8 +11,8 @@ namespace tordaVel
     public class LRUCache<TKey, TValue> where TValue : class
     {
         /// <summary>
-        /// Entries keep the order in which they were stored. Put and the indexer setter re-add a
-        /// key at the end, so the first entry is the eldest.
+        /// Entries keep the order in which they were last stored or read. Put, Get and the indexer
+        /// re-add a key at the end, so the first entry is the least recently used.
         /// </summary>
         private readonly LRUMap<TKey, TValue> map;
         private readonly object thisLock = new object();
@@ -408,7 +408,7 @@ namespace tordaVel
         }
 
         /// <summary>
-        /// Returns a copy of the current contents of the cache, in the order the entries were stored.
+        /// Returns a copy of the current contents of the cache, least recently used first.
         /// </summary>
         public IDictionary<TKey, TValue> Snapshot()
         {
@@ -486,8 +486,12 @@ namespace tordaVel
                     {
                         V result;
                         // TryGetValue leaves null when the key is absent, so this indexer returns
-                        // null instead of throwing like the base indexer.
-                        TryGetValue(key, out result);
+                        // null instead of throwing like the base indexer. A hit re-adds the key at
+                        // the end, so the first entry is the least recently used.
+                        if (TryGetValue(key, out result))
+                        {
+                            Add(key, result);
+                        }
                         return result;
                     }
                 }

@@ -173,6 +173,19 @@ namespace tordaVel.Tests
 			}
 		}
 
+		[Fact]
+		public void TheCacheEvictsTheLeastRecentlyReadEntry()
+		{
+			var cache = new LRUCache<string, string>(2);
+			cache.Put("cover-a", "A");
+			cache.Put("cover-b", "B");
+			Assert.Equal("A", cache.Get("cover-a"));
+
+			cache.Put("cover-c", "C");
+			Assert.Equal("A", cache.Get("cover-a"));
+			Assert.Null(cache.Get("cover-b"));
+		}
+
 		class ListSink : ILogEventSink
 		{
 			public List<LogEvent> Events { get; } = new List<LogEvent>();

@@ -122,6 +122,17 @@ namespace tordaVel.Tests
 		}
 
 		[Fact]
+		public void ACustomPlaylistKeepsTheItemsItIsCreatedWith()
+		{
+			var json = new JSONObject();
+			json.SetString("url", BuildConfig.APIBaseURL + "/v1/songs/city-walk.mp3");
+			var song = new UndownloadedSubscriptionSong(json);
+
+			var playlist = new CustomPlaylist("mine", "Mine", new[] { song });
+			Assert.Same(song, Assert.Single(playlist.Items));
+		}
+
+		[Fact]
 		public async Task TheCurrentCompressorPresetIsTheStoredOneOfTheUserElseThePlayerDefault()
 		{
 			var user = await User.Authenticate(ApiServerFixture.Username, ApiServerFixture.Password);

@@ -177,18 +177,26 @@ namespace tordaVel.Hosts
         {
             this.isHeadless = isHeadless;
 
-            // Polls every 250 ms because the volume is only available by running a script; each
-            // tick starts a process.
-            volumeCheckTimer = new System.Timers.Timer(250) { AutoReset = true };
+            // Polls 250 ms after each check ends because the volume is only available by running a
+            // script; each tick starts a process, and the timer is restarted only when the tick is
+            // done, so ticks never overlap.
+            volumeCheckTimer = new System.Timers.Timer(250) { AutoReset = false };
             volumeCheckTimer.Elapsed += (sender, e) =>
             {
-                // Compared as a whole percentage, so changes smaller than 1% raise no event. The
-                // first tick always fires because volume starts at -1.
-                int v = (int)(SystemVolume * 100f);
-                if (v != volume)
+                try
                 {
-                    volume = v;
-                    SystemVolumeChanged?.Invoke(this, null);
+                    // Compared as a whole percentage, so changes smaller than 1% raise no event.
+                    // The first tick always fires because volume starts at -1.
+                    int v = (int)(SystemVolume * 100f);
+                    if (v != volume)
+                    {
+                        volume = v;
+                        SystemVolumeChanged?.Invoke(this, null);
+                    }
+                }
+                finally
+                {
+                    volumeCheckTimer.Start();
                 }
             };
             volumeCheckTimer.Start();

@@ -3,8 +3,8 @@ using System.IO;
 namespace tordaVel.Hosts
 {
 	/// <summary>
-	/// Storage queries resolve a path to the first drive whose root directory prefixes it and that
-	/// reports free space.
+	/// Storage queries resolve a path to the first drive whose root directory prefixes it; a full
+	/// drive reports no free space.
 	/// </summary>
 	public static class ManagedHost
 	{
@@ -14,14 +14,12 @@ namespace tordaVel.Hosts
 			
 			foreach (var d in drives)
 			{
-				if (path.StartsWith(d.RootDirectory.FullName)
-					&& d.AvailableFreeSpace > 0)
+				if (path.StartsWith(d.RootDirectory.FullName))
 				{
 					return d.TotalSize;
 				}
 			}
-			// No matching drive with free space yields long.MaxValue, so callers never see a zero
-			// total.
+			// No matching drive yields long.MaxValue.
 			return long.MaxValue;
 		}
 
@@ -31,8 +29,7 @@ namespace tordaVel.Hosts
 
 			foreach (var d in drives)
 			{
-				if (path.StartsWith(d.RootDirectory.FullName)
-					&& d.AvailableFreeSpace > 0)
+				if (path.StartsWith(d.RootDirectory.FullName))
 				{
 					return d.AvailableFreeSpace;
 				}

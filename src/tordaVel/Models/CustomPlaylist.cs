@@ -15,6 +15,7 @@ namespace tordaVel.Models
 		public CustomPlaylist(string key, string name, IEnumerable<IAudioMedia> items)
 			: base(key, name, items)
 		{
+			this.items = base.Items;
 		}
 
 		#region Items
@@ -40,7 +41,7 @@ namespace tordaVel.Models
 			{
 				if (items == null)
 				{
-					// Loaded once; the base class's own list is bypassed by this override.
+					// A playlist read from the database loads its items once, on first access.
 					items = DatabaseManager.Instance.SelectMediaForPlayList(this);
 				}
 				return items;
