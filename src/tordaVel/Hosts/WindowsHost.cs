@@ -33,8 +33,8 @@ namespace tordaVel.Hosts
             foreach (var drive in System.IO.DriveInfo.GetDrives())
             {
                 // Uses the first drive whose root is a prefix of the path; the comparison is
-                // case-sensitive, and drives with no free space or not ready are skipped.
-                if (path.StartsWith(drive.RootDirectory.FullName) && drive.AvailableFreeSpace > 0)
+                // case-sensitive, and a full drive counts like any other.
+                if (path.StartsWith(drive.RootDirectory.FullName))
                     return drive.TotalSize;
             }
             // When no drive matches, the result is long.MaxValue, meaning unlimited, so a space
@@ -46,7 +46,7 @@ namespace tordaVel.Hosts
         {
             foreach (var drive in System.IO.DriveInfo.GetDrives())
             {
-                if (path.StartsWith(drive.RootDirectory.FullName) && drive.AvailableFreeSpace > 0)
+                if (path.StartsWith(drive.RootDirectory.FullName))
                     return drive.AvailableFreeSpace;
             }
             return long.MaxValue;   
