@@ -48,6 +48,7 @@ namespace tordaVel
 		Models.SubscriptionPlaylist lastPlaylist;
 		Models.IUndownloadedSubscriptionAudioMedia lastMedia;
 		Download currentDownload;
+		readonly object isDownloadingLock = new object();
 		DateTimeOffset lastProgressEvent;
 		DateTimeOffset lastErrorAlert;
 
@@ -90,7 +91,7 @@ namespace tordaVel
 
 		/// <summary>
 		/// Cancelling makes the pending download throw, so the catch path still cleans up the temp
-		/// file and may schedule a retry.
+		/// file; a cancelled download is not retried, and the next Start fetches it again.
 		/// </summary>
 		public void Stop()
 		{
@@ -160,19 +161,22 @@ namespace tordaVel
 
 		void DownloadNextItem()
 		{
-			// Runs on a low-priority background task; the IsDownloading flag below is the only
-			// guard against two items being processed at once.
+			// Runs on a low-priority background task; the IsDownloading flag below, checked and set
+			// under a lock, is the only guard against two items being processed at once.
 			Async.DoInBackground(AsyncTaskPriority.Low, async () =>
 			{
 				using (var log = new Log.Group(nameof(DownloadManager) + "." + nameof(DownloadNextItem) + "()", 60000))
 				{
-					if (this.IsDownloading)
+					lock (this.isDownloadingLock)
 					{
-						log.Info("Already downloading. Nothing to do.");
-						return;
-					}
+						if (this.IsDownloading)
+						{
+							log.Info("Already downloading. Nothing to do.");
+							return;
+						}
 
-					this.IsDownloading = true;
+						this.IsDownloading = true;
+					}
 
 					Models.SubscriptionPlaylist playlist = null;
 					Models.IUndownloadedSubscriptionAudioMedia media = null;
@@ -205,7 +209,7 @@ namespace tordaVel
 					{
 						this.OnDownloadProgressChanged(this.lastPlaylist, 100f, this.lastMedia, 100f);
 
-						if (playlist?.Key == this.lastPlaylist?.Key)
+						if (playlist?.Key != this.lastPlaylist?.Key)
 						{
 							log.Info("We've moved on to another playlist.");
 							PlaylistManager.Instance.PostChangeEvent(playlist);
@@ -228,6 +232,11 @@ namespace tordaVel
 					if (media != null)
 					{
 						log.Info($"We've got some media that possibly needs downloading: <{media.ID}> '{media.Title}'…");
+
+						// Remembered before the item is finalised, which starts the next pass, so that
+						// pass can detect a playlist change and report the finished item at 100%.
+						this.lastPlaylist = playlist;
+						this.lastMedia = media;
 
 						var filePath = Path.Combine(App.Instance.DocumentsFolder, media.ID);
 
@@ -285,7 +294,8 @@ namespace tordaVel
 								var startNextDownload = true;
 								this.FinaliseMediaDownload(media, playlist, filePath, false);
 
-								if (Models.User.AuthenticatedUser != null)
+								// A download cancelled by Stop is no failure: no alert and no restart.
+								if (Models.User.AuthenticatedUser != null && !download.TokenSource.IsCancellationRequested)
 								{
 									if (startNextDownload)
 									{
@@ -308,11 +318,6 @@ namespace tordaVel
 								}
 							}
 						}
-
-						// Remembered so the next pass can detect a playlist change and report the
-						// finished item at 100%.
-						this.lastPlaylist = playlist;
-						this.lastMedia = media;
 					}
 				}
 			});

@@ -162,147 +162,153 @@ namespace tordaVel
                     }
                 }
 
-                // The flag is cleared only at the end of this work, so no other refresh starts
-                // until the sync finishes.
+                // The flag is cleared only when this work ends, failed or not, so no other refresh
+                // starts until the sync finishes.
                 Async.DoInBackground(AsyncTaskPriority.System, () =>
                 {
-                    using (var log = new Log.Group("PlaylistManager.RefreshPlaylists() [Playlist sync]", debugTime: 60000))
+                    try
                     {
-                        var changed = false;
-                        List<IAudioMedia> allDownloadedMedia = DatabaseManager.Instance.SelectAllDownloadedMedia();
-
-                        // Sync the database & perform tidy-up actions.
-                        log.Info("Got all downloaded media.");
-                        var filesDownloaded = new List<string>(allDownloadedMedia.Count);
-                        var removedMedia = new List<IAudioMedia>();
-                        foreach (var media in allDownloadedMedia)
+                        using (var log = new Log.Group("PlaylistManager.RefreshPlaylists() [Playlist sync]", debugTime: 60000))
                         {
-                            // Subscription media IDs double as file names in the documents folder.
-                            // Only these IDs protect a file from the orphan cleanup below.
-                            if ((media is SubscriptionSong) || (media is SubscriptionAdvertisement))
+                            var changed = false;
+                            List<IAudioMedia> allDownloadedMedia = DatabaseManager.Instance.SelectAllDownloadedMedia();
+
+                            // Sync the database & perform tidy-up actions.
+                            log.Info("Got all downloaded media.");
+                            var filesDownloaded = new List<string>(allDownloadedMedia.Count);
+                            var removedMedia = new List<IAudioMedia>();
+                            foreach (var media in allDownloadedMedia)
                             {
-                                filesDownloaded.Add(media.ID);
-                                // Database rows whose local file no longer exists are removed.
-                                if (media.URL.IsFile && (!File.Exists(media.URL.LocalPath)))
+                                // Subscription media IDs double as file names in the documents folder.
+                                // Only these IDs protect a file from the orphan cleanup below.
+                                if ((media is SubscriptionSong) || (media is SubscriptionAdvertisement))
                                 {
-                                    removedMedia.Add(media);
-                                }
-                            }
-                        }
-
-                        if (removedMedia.Count > 0)
-                        {
-                            log.Info("Got some media requiring deletion.");
-                            DatabaseManager.Instance.DeleteMedia(removedMedia);
-                            log.Info("Deleted media from database.");
-                            changed = true;
-                        }
-
-                        List<SubscriptionPlaylist> newPlaylists = null;
-                        log.Info("Syncing downloaded playlists with database…");
-                        if (DatabaseManager.Instance.SyncPlaylists(downloadedPlaylists, out newPlaylists))
-                        {
-                            changed = true;
-                        }
-                        log.Info("Synced downloaded playlists with database. Any changes? " + changed);
-
-                        log.Info("Get list of downloaded media file references…");
-                        // Only .m4a and .mp3 files are considered, matched case-insensitively.
-                        // Other files in the folder are never touched here.
-                        var existingFilenames = new DirectoryInfo(App.Instance.DocumentsFolder).GetFiles()
-                            .Filter(file => file.Extension.Equals(".m4a", StringComparison.InvariantCultureIgnoreCase) || file.Extension.Equals(".mp3", StringComparison.InvariantCultureIgnoreCase))
-                            .Map(file => file.Name)
-                            .ToList();
-                        log.Info("Got list of downloaded media file references.");
-
-                        // Check for differences in media by MD5 hash.
-                        var serverMedia = new Dictionary<string, BaseSubscriptionAudioMedia>();
-                        foreach (var serverPlaylist in downloadedPlaylists)
-                        {
-                            foreach (var serverItem in serverPlaylist.Items)
-                            {
-                                var serverSong = serverItem as BaseSubscriptionAudioMedia;
-                                if ((serverSong != null) && (serverSong.FileHash != null))
-                                {
-                                    serverMedia[serverSong.ID] = serverSong;
-                                }
-                            }
-                        }
-                        log.Info("Checking the server file hashes match our local file references…");
-                        foreach (var serverSong in serverMedia.Values)
-                        {
-                            if (existingFilenames.Contains(serverSong.ID))
-                            {
-                                var songLocalPath = Path.Combine(App.Instance.DocumentsFolder, serverSong.ID);
-                                string localHash = null;
-                                using (var md5 = MD5.Create())
-                                {
-                                    using (var stream = File.OpenRead(songLocalPath))
+                                    filesDownloaded.Add(media.ID);
+                                    // Database rows whose local file no longer exists are removed.
+                                    if (media.URL.IsFile && (!File.Exists(media.URL.LocalPath)))
                                     {
-                                        // The hash is lowercase hex without dashes. For example,
-                                        // bytes AB 01 give "ab01". The comparison below is
-                                        // case-sensitive.
-                                        localHash = BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToLower();
-                                    }
-                                }
-                                var serverHash = serverSong.FileHash;
-                                if (localHash != serverHash)
-                                {
-                                    log.Warning($"Media <{serverSong.ID}> - MD5 hashes don't match (local={localHash} : server={serverHash}). Removing local file & flagging for re-download.");
-                                    // The row is marked as not downloaded before the delete. If
-                                    // the delete fails, the media is still queued for download
-                                    // again.
-                                    DatabaseManager.Instance.MarkMediaAsDownloaded(serverSong.ID, false);
-                                    try
-                                    {
-                                        File.Delete(songLocalPath);
-                                    }
-                                    catch (Exception ex)
-                                    {
-                                        log.Warning($"Couldn't remove changed media '{songLocalPath}'", ex);
-                                    }
-                                    changed = true;
-                                }
-                            }
-                        }
-
-                        // Post events.
-                        if (changed)
-                        {
-                            // A null list reaches handlers as an empty list. It also drops the
-                            // cached playlists.
-                            OnPlaylistsChanged(null);
-                        }
-                        if (!DownloadManager.Instance.StartWithNetworkCheck())
-                        {
-                            OnNetworkUnavailable();
-                        }
-                        // newPlaylists is set by SyncPlaylists above.
-                        if (newPlaylists.Count > 0)
-                        {
-                            OnNewPlaylistsAvailable(newPlaylists);
-                        }
-
-                        // Now handle odd files which we no longer have a database reference to.
-                        if (existingFilenames.Count > 0)
-                        {
-                            log.Info("Deleting subscription media on disk that isn't in the database.");
-                            foreach (var existingFilename in existingFilenames)
-                            {
-                                if (!filesDownloaded.Contains(existingFilename))
-                                {
-                                    try
-                                    {
-                                        File.Delete(Path.Combine(App.Instance.DocumentsFolder, existingFilename));
-                                        log.Info("Deleted file: " + existingFilename);
-                                    }
-                                    catch (Exception ex)
-                                    {
-                                        log.Error("Couldn't delete file: " + existingFilename, ex);
+                                        removedMedia.Add(media);
                                     }
                                 }
                             }
+
+                            if (removedMedia.Count > 0)
+                            {
+                                log.Info("Got some media requiring deletion.");
+                                DatabaseManager.Instance.DeleteMedia(removedMedia);
+                                log.Info("Deleted media from database.");
+                                changed = true;
+                            }
+
+                            List<SubscriptionPlaylist> newPlaylists = null;
+                            log.Info("Syncing downloaded playlists with database…");
+                            if (DatabaseManager.Instance.SyncPlaylists(downloadedPlaylists, out newPlaylists))
+                            {
+                                changed = true;
+                            }
+                            log.Info("Synced downloaded playlists with database. Any changes? " + changed);
+
+                            log.Info("Get list of downloaded media file references…");
+                            // Only .m4a and .mp3 files are considered, matched case-insensitively.
+                            // Other files in the folder are never touched here.
+                            var existingFilenames = new DirectoryInfo(App.Instance.DocumentsFolder).GetFiles()
+                                .Filter(file => file.Extension.Equals(".m4a", StringComparison.InvariantCultureIgnoreCase) || file.Extension.Equals(".mp3", StringComparison.InvariantCultureIgnoreCase))
+                                .Map(file => file.Name)
+                                .ToList();
+                            log.Info("Got list of downloaded media file references.");
+
+                            // Check for differences in media by MD5 hash.
+                            var serverMedia = new Dictionary<string, BaseSubscriptionAudioMedia>();
+                            foreach (var serverPlaylist in downloadedPlaylists)
+                            {
+                                foreach (var serverItem in serverPlaylist.Items)
+                                {
+                                    var serverSong = serverItem as BaseSubscriptionAudioMedia;
+                                    if ((serverSong != null) && (serverSong.FileHash != null))
+                                    {
+                                        serverMedia[serverSong.ID] = serverSong;
+                                    }
+                                }
+                            }
+                            log.Info("Checking the server file hashes match our local file references…");
+                            foreach (var serverSong in serverMedia.Values)
+                            {
+                                if (existingFilenames.Contains(serverSong.ID))
+                                {
+                                    var songLocalPath = Path.Combine(App.Instance.DocumentsFolder, serverSong.ID);
+                                    string localHash = null;
+                                    using (var md5 = MD5.Create())
+                                    {
+                                        using (var stream = File.OpenRead(songLocalPath))
+                                        {
+                                            // The hash is lowercase hex without dashes. For example,
+                                            // bytes AB 01 give "ab01". The comparison below is
+                                            // case-sensitive.
+                                            localHash = BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToLower();
+                                        }
+                                    }
+                                    var serverHash = serverSong.FileHash;
+                                    if (localHash != serverHash)
+                                    {
+                                        log.Warning($"Media <{serverSong.ID}> - MD5 hashes don't match (local={localHash} : server={serverHash}). Removing local file & flagging for re-download.");
+                                        // The row is marked as not downloaded before the delete. If
+                                        // the delete fails, the media is still queued for download
+                                        // again.
+                                        DatabaseManager.Instance.MarkMediaAsDownloaded(serverSong.ID, false);
+                                        try
+                                        {
+                                            File.Delete(songLocalPath);
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            log.Warning($"Couldn't remove changed media '{songLocalPath}'", ex);
+                                        }
+                                        changed = true;
+                                    }
+                                }
+                            }
+
+                            // Post events.
+                            if (changed)
+                            {
+                                // A null list reaches handlers as an empty list. It also drops the
+                                // cached playlists.
+                                OnPlaylistsChanged(null);
+                            }
+                            if (!DownloadManager.Instance.StartWithNetworkCheck())
+                            {
+                                OnNetworkUnavailable();
+                            }
+                            // newPlaylists is set by SyncPlaylists above.
+                            if (newPlaylists.Count > 0)
+                            {
+                                OnNewPlaylistsAvailable(newPlaylists);
+                            }
+
+                            // Now handle odd files which we no longer have a database reference to.
+                            if (existingFilenames.Count > 0)
+                            {
+                                log.Info("Deleting subscription media on disk that isn't in the database.");
+                                foreach (var existingFilename in existingFilenames)
+                                {
+                                    if (!filesDownloaded.Contains(existingFilename))
+                                    {
+                                        try
+                                        {
+                                            File.Delete(Path.Combine(App.Instance.DocumentsFolder, existingFilename));
+                                            log.Info("Deleted file: " + existingFilename);
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            log.Error("Couldn't delete file: " + existingFilename, ex);
+                                        }
+                                    }
+                                }
+                            }
                         }
+                    }
+                    finally
+                    {
                         playlistsRefreshing = false;
                     }
                 });
@@ -394,14 +400,17 @@ namespace tordaVel
             {
                 lock (cacheLock)
                 {
-                    if (cache == null)
+                    // Read once: a change event clears the field without the lock.
+                    var playlists = cache;
+                    if (playlists == null)
                     {
-                        cache = DatabaseManager.Instance.SelectAllPlaylists();
+                        playlists = DatabaseManager.Instance.SelectAllPlaylists();
                         // PlayAllPlaylist is not loaded from the database. It is added at the
                         // front on every reload.
-                        cache.Insert(0, new PlayAllPlaylist());
+                        playlists.Insert(0, new PlayAllPlaylist());
+                        cache = playlists;
                     }
-                    return cache;
+                    return playlists;
                 }
             }
         }

@@ -87,13 +87,16 @@ namespace tordaVel
         {
             try
             {
-				// The list itself is not locked; the padlock only serializes file writes.
-				trackedEvents?.Add(new TrackedEvent()
+				// The padlock serializes every use of the list as well as the file writes.
+				lock (padlock)
 				{
-					Type = type,
-					Timestamp = DateTimeOffset.UtcNow,
-					Data = data
-				});
+					trackedEvents?.Add(new TrackedEvent()
+					{
+						Type = type,
+						Timestamp = DateTimeOffset.UtcNow,
+						Data = data
+					});
+				}
 				// Every event rewrites the whole archive file.
 				Async.DoInBackground(() => SaveTrackedEvents());
             }
@@ -110,10 +113,18 @@ namespace tordaVel
             {
                 try
                 {
-                    await HTTPClient.UploadTrackedEvents(trackedEvents?.ToJSONArray());
-                    // The list is replaced only after a successful upload, so on failure the
-                    // events stay queued for the next attempt.
-                    trackedEvents = new List<TrackedEvent>();
+                    List<TrackedEvent> uploadedEvents;
+                    lock (padlock)
+                    {
+                        uploadedEvents = new List<TrackedEvent>(trackedEvents);
+                    }
+                    await HTTPClient.UploadTrackedEvents(uploadedEvents.ToJSONArray());
+                    // Only the events sent are removed, after a successful upload, so on failure
+                    // they stay queued for the next attempt, and events tracked meanwhile are kept.
+                    lock (padlock)
+                    {
+                        trackedEvents.RemoveAll(new HashSet<TrackedEvent>(uploadedEvents).Contains);
+                    }
                     Async.DoInBackground(() => SaveTrackedEvents());
                 }
                 catch (Exception ex)
@@ -139,12 +150,15 @@ namespace tordaVel
                         {
 							// A single malformed entry is logged and skipped without discarding
 							// the rest.
-							trackedEvents.Add(new TrackedEvent()
+							lock (padlock)
 							{
-								Type = (EventType)json.GetInt("type").Value,
-								Timestamp = json.GetDate("timestamp").Value,
-								Data = json.GetString("data")
-							});
+								trackedEvents.Add(new TrackedEvent()
+								{
+									Type = (EventType)json.GetInt("type").Value,
+									Timestamp = json.GetDate("timestamp").Value,
+									Data = json.GetString("data")
+								});
+							}
                         }
                         catch (Exception ex)
                         {

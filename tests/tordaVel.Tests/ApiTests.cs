@@ -77,6 +77,25 @@ namespace tordaVel.Tests
 		}
 
 		[Fact]
+		public async Task AnEventTrackedDuringAnUploadGoesWithTheNextUpload()
+		{
+			var statistics = StatisticsManager.Instance;
+			// The events file loads in the background (here it fails for want of the WPF App); until
+			// then events are not kept.
+			await Task.Delay(500);
+			var sent = api.Server.TrackedEvents.Count;
+
+			statistics.TrackMediaPlayback(Song("city-walk.mp3"));
+			statistics.UploadTrackedEvents();
+			statistics.TrackMediaPlayback(Song("night-drive.mp3"));
+			await Task.Delay(1000);
+			statistics.UploadTrackedEvents();
+			await Task.Delay(1000);
+
+			Assert.Equal(new[] { "city-walk.mp3", "night-drive.mp3" }, api.Server.TrackedEvents.Skip(sent).Select(e => (string)e["data"]));
+		}
+
+		[Fact]
 		public async Task FailedContactMessageAndEventUploadReachTheCaller()
 		{
 			try
