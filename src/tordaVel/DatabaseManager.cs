@@ -98,8 +98,8 @@ namespace tordaVel
             Dictionary<string, long> genreLookup = this.SelectAllGenresAsDictionary();
             this.Database.RunInTransaction(() =>
             {
-                // Errors are logged and not rethrown, so the transaction block completes normally.
-                // Statements that succeeded before the failure are still committed.
+                // Errors are logged and rethrown, so the transaction is rolled back as a whole and
+                // the caller sees the failure.
                 try
                 {
                     List<string> mediaIDs = new List<string>();
@@ -170,6 +170,7 @@ namespace tordaVel
                 catch (Exception ex)
                 {
                     Log.Error("Failed to sync playlists to database.", ex);
+                    throw;
                 }
             });
             // Only playlists whose key was absent before this sync are returned as new.
