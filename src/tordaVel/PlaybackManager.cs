@@ -470,8 +470,13 @@ namespace tordaVel
 		{
 			using (var log = new Log.Group("PlaybackManager.Previous()", maximumDebugLines: 25))
 			{
+				if (currentPlayer == null)
+				{
+					log.Info($"No player active - playing the whole library.");
+					PlayLibrary();
+				}
 				//  If we've only just started playing this song (<4 seconds), skip to the previous item, otherwise restart the current one...
-				if (currentPlayer.Position < TimeSpan.FromSeconds(4.0))
+				else if (currentPlayer.Position < TimeSpan.FromSeconds(4.0))
 				{
 					log.Info($"We've only just started playing this item, so starting playback of the previous item as per other music players.");
 					var previousItem = FindPreviousItem();
@@ -660,10 +665,12 @@ namespace tordaVel
 				log.Info($"Destroying current/queued audio players.");
 				DestroyPlayer(currentPlayer);
 				DestroyPlayer(queuedPlayer);
+				currentPlayer = null;
+				queuedPlayer = null;
 
 				// Unplayable items are skipped up to twice. On the third in a row, playback stops
-				// and the counter resets. The counter is never reset on a successful play, so the
-				// failures do not have to be consecutive.
+				// and the counter resets. A successful play resets it too, so only failures in a
+				// row count.
 				if (!item.Media.IsPlayable)
 				{
 					invalidMediaCount++;
@@ -702,6 +709,7 @@ namespace tordaVel
 
 					if (currentPlayer != null)
 					{
+						invalidMediaCount = 0;
 						// A fresh start never fades in, but it fades out so the queued item can
 						// crossfade over it.
 						ConfigureSignalProcessing(currentPlayer, item, withFadeIn: false, withFadeOut: true);
@@ -791,7 +799,10 @@ namespace tordaVel
 					DestroyPlayer(queuedPlayer);
 					log.Info($"Queueing & configuring item {nextItem}.");
 					queuedPlayer = CreatePlayer(nextItem.Media);
-					ConfigureSignalProcessing(queuedPlayer, nextItem, withFadeIn: true, withFadeOut: true);
+					if (queuedPlayer != null)
+					{
+						ConfigureSignalProcessing(queuedPlayer, nextItem, withFadeIn: true, withFadeOut: true);
+					}
 				}
 				else
 				{
@@ -1086,8 +1097,8 @@ namespace tordaVel
 
 		void SyncJukeboxSongsAsync()
 		{
-			// Runs on a pool thread while reading and changing playback collections that the main
-			// thread also uses.
+			// Runs on a pool thread. The playback collections that the main thread also uses are
+			// read and changed on the main thread.
 			Task.Run(async () =>
 			{
 				using (var log = new Log.Group("PlaybackManager.SyncJukeboxSongsAsync()", maximumDebugLines: 10000))
@@ -1121,7 +1132,9 @@ namespace tordaVel
 						//  Figure out the next 'n' songs that we're going to play, and send that
 						//  to the server so that the store staff know what's being played...
 						var upcoming = new List<UpcomingSong>();
-						foreach (var song in FindUpcomingSongs(maximum: 50))
+						var upcomingSongs = new List<(ISong song, string playlistName, int? jukeboxSongRequestID)>();
+						Async.DoOnMain(() => upcomingSongs = FindUpcomingSongs(maximum: 50));
+						foreach (var song in upcomingSongs)
 						{
 							upcoming.Add(new UpcomingSong
 							{
@@ -1156,41 +1169,46 @@ namespace tordaVel
 					// Keyed by song ID. ToDictionary throws if two downloads share an ID.
 					var downloads = (await DatabaseManager.Instance.SelectAllDownloadedSongsAsync()).ToDictionary(song => song.ID);
 
-					var allItems = ActiveItems;
-
-					foreach (var request in requests)
+					// Playback uses the active list and the request queue on the main thread, so they
+					// are changed there too.
+					Async.DoOnMain(() =>
 					{
-						//  If the requested song is present in the currently playing playlist, add it, and remove it from the playlist…
+						var allItems = ActiveItems;
 
-						for (int i = 0; i < allItems.Count; i++)
+						foreach (var request in requests)
 						{
-							var item = allItems[i];
+							//  If the requested song is present in the currently playing playlist, add it, and remove it from the playlist…
 
-							// The ContainsKey check stops a second request for the same song ID
-							// from adding a duplicate. Only the first request's ID is kept.
-							if (item.Media.ID == request.SongID && !requestedSongs.ContainsKey(request.SongID))
+							for (int i = 0; i < allItems.Count; i++)
 							{
-								log.Info($"Found the jukebox request for <{request.SongID}> in the current playlist. Queuing it up for playback.");
-								requestedSongs.Add(request.SongID, new PlaybackItem(item.Media, request.ID));
-								// Removes the song from the playlist's active list (shuffled or
-								// unshuffled) so it won't play again in its normal slot. The other
-								// list still holds it. The i-- has no effect because break
-								// follows.
-								allItems.RemoveAt(i);
-								i--;
-								break;
+								var item = allItems[i];
+
+								// The ContainsKey check stops a second request for the same song ID
+								// from adding a duplicate. Only the first request's ID is kept.
+								if (item.Media.ID == request.SongID && !requestedSongs.ContainsKey(request.SongID))
+								{
+									log.Info($"Found the jukebox request for <{request.SongID}> in the current playlist. Queuing it up for playback.");
+									requestedSongs.Add(request.SongID, new PlaybackItem(item.Media, request.ID));
+									// Removes the song from the playlist's active list (shuffled or
+									// unshuffled) so it won't play again in its normal slot. The other
+									// list still holds it. The i-- has no effect because break
+									// follows.
+									allItems.RemoveAt(i);
+									i--;
+									break;
+								}
 							}
-						}
 
-						//  Otherwise if we've got the song in our cache as a download, add that to the 'jukebox queued downloads' list...
-						if (!requestedSongs.ContainsKey(request.SongID) && downloads.TryGetValue(request.SongID, out var song))
-						{
-							log.Info($"Found the jukebox request for <{request.SongID}> in the library. Queuing it up for playback.");
-							requestedSongs.Add(request.SongID, new PlaybackItem(song, request.ID));
-						}
+							//  Otherwise if we've got the song in our cache as a download, add that to the 'jukebox queued downloads' list...
+							if (!requestedSongs.ContainsKey(request.SongID) && downloads.TryGetValue(request.SongID, out var song))
+							{
+								log.Info($"Found the jukebox request for <{request.SongID}> in the library. Queuing it up for playback.");
+								requestedSongs.Add(request.SongID, new PlaybackItem(song, request.ID));
+							}
 
-						//  Otherwise, just ignore the jukebox request...
-					}
+							//  Otherwise, just ignore the jukebox request...
+						}
+					});
 				}
 				else
 				{
@@ -1306,6 +1324,7 @@ namespace tordaVel
 						invalidDecodeCount = 0;
 						OnPlaybackError(string.Format(Strings.PlaybackErrorAlertMessageInvalidMedia, CurrentMedia.Title));
 						Next();
+						log.Value.Dispose();
 						// Returns early so the old item's position isn't recorded or broadcast
 						// after Next() has switched tracks.
 						return;
@@ -1372,7 +1391,7 @@ namespace tordaVel
 					currentPlayer = queuedPlayer;
 					queuedPlayer = null;
 
-					if (queuedPlaybackItem != null)
+					if (currentPlayer != null && queuedPlaybackItem != null)
 					{
 						// HandleTrackChange wires events to the new currentPlayer. Until then the
 						// promoted player's events are unbound.
@@ -1380,7 +1399,7 @@ namespace tordaVel
 					}
 					else
 					{
-						log.Warning($"Queued item is null. What happened to it? Playing next instead.");
+						log.Warning($"Queued player or item is null. What happened to it? Playing next instead.");
 						Next();
 					}
 				}

@@ -152,16 +152,49 @@ namespace tordaVel.Tests
 				Assert.Equal("city-walk.mp3", Step(manager.Next));
 				Assert.Empty(errors);
 
-				// Each unplayable start tells the user and moves on; the third stops playback.
+				// Each unplayable start tells the user and moves on; a play between failures starts the
+				// count again.
+				var invalidMedia = string.Format(Resources.PlaybackErrorAlertMessageInvalidMedia, "missing.mp3");
+				for (var i = 0; i < 3; i++)
+					Assert.Equal("morning-light.mp3", Step(() => manager.PlayPlaylist(playlist, missing)));
+				Assert.Equal(new[] { invalidMedia, invalidMedia, invalidMedia }, errors);
+
+				// The third in a row stops playback and leaves no player behind.
+				errors.Clear();
 				var stuck = new NowPlayingPlaylist("Stuck", new IAudioMedia[] { missing, tracks[0] }, repeatEnabled: true);
 				Step(() => manager.PlayPlaylist(stuck));
-				var invalidMedia = string.Format(Resources.PlaybackErrorAlertMessageInvalidMedia, "missing.mp3");
 				Assert.Equal(new[] { invalidMedia, invalidMedia, Resources.PlaybackErrorAlertMessageInvalidPlaylist }, errors);
+				Assert.False(manager.HasPlayer);
 
 				errors.Clear();
 				Step(() => manager.PlayPlaylist(new NowPlayingPlaylist("Empty", new IAudioMedia[0])));
 				Assert.Equal(new[] { Resources.PlaybackErrorAlertMessageInvalidPlaylist }, errors);
 				Assert.Same(stuck, manager.CurrentPlaylist);
+			}
+			finally
+			{
+				manager.PlaybackError -= onError;
+			}
+		}
+
+		[Fact]
+		public async Task WithCrossfadingANextItemThatCannotBeOpenedIsReportedAndTheCurrentOnePlays()
+		{
+			await SignIn();
+			Settings.CrossFadingEnabled = true;
+			var manager = PlaybackManager.Instance;
+			var errors = new List<string>();
+			EventHandler<ErrorEventArgs> onError = (sender, e) => errors.Add(e.Message);
+			manager.PlaybackError += onError;
+			try
+			{
+				// The second item counts as playable, but its file is gone, so no player can be queued
+				// for it.
+				var gone = new Track(api.DataFolder, "missing.mp3");
+				var playlist = new NowPlayingPlaylist("Crossfade", new IAudioMedia[] { Tracks("morning-light.mp3")[0], gone }, repeatEnabled: true);
+
+				Assert.Equal("morning-light.mp3", Step(() => manager.PlayPlaylist(playlist)));
+				Assert.Single(errors);
 			}
 			finally
 			{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Timers;
 using CSCore.CoreAudioAPI;
@@ -276,7 +277,8 @@ namespace tordaVel.Audio
 
         /// <summary>
         /// Runs the action on an MTA thread. From an STA caller such as the WPF UI thread, the work
-        /// is queued to the thread pool and the caller blocks until it finishes.
+        /// is queued to the thread pool and the caller blocks until it finishes; an exception it
+        /// throws is rethrown to the caller.
         /// </summary>
         private TReturn DoOnMTAThread<TReturn>(Func<TReturn> action)
         {
@@ -286,6 +288,7 @@ namespace tordaVel.Audio
             }
 
             TReturn result = default(TReturn);
+            ExceptionDispatchInfo error = null;
             using (var waitHandle = new ManualResetEvent(false))
             {
                 ThreadPool.QueueUserWorkItem(_ =>
@@ -294,6 +297,10 @@ namespace tordaVel.Audio
                     {
                         result = action.Invoke();
                     }
+                    catch (Exception e)
+                    {
+                        error = ExceptionDispatchInfo.Capture(e);
+                    }
                     finally
                     {
                         waitHandle.Set();
@@ -301,6 +308,7 @@ namespace tordaVel.Audio
                 });
 
                 waitHandle.WaitOne();
+                error?.Throw();
                 return result;
             }
         }

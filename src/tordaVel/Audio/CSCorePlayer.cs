@@ -313,7 +313,7 @@ namespace tordaVel.Audio
                         soundOut.Dispose();
                     }
                     soundOut = null;
-                    compressorEnabledWaveSource.Dispose();
+                    compressorEnabledWaveSource?.Dispose();
                     compressorEnabledWaveSource = null;
                     rawWaveSource?.Dispose();
                     rawWaveSource = null;

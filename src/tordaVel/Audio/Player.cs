@@ -36,7 +36,7 @@ namespace tordaVel.Audio
         {
             using (var group = new Log.Group($"Audio.Player()", 50))
             {
-                group.Info($"Creating new wrapper player for audio <{audioMedia.ID}> '{audioMedia.Title}'.");
+                group.Info($"Creating new wrapper player for audio <{audioMedia?.ID}> '{audioMedia?.Title}'.");
 
                 if (audioMedia == null) throw new ArgumentNullException("audioMedia");
                 if (audioMedia.URL == null) throw new ArgumentNullException("audioMedia.URL");

@@ -26,8 +26,8 @@ namespace tordaVel.Audio
 		}
 
 		/// <summary>
-		/// The finalizer passes false, so it never calls into the native library; the native
-		/// instance is destroyed only by an explicit Dispose.
+		/// The finalizer passes false; the native instance is destroyed on that path too, so a
+		/// dropped player doesn't leave it calling back into a collected delegate.
 		/// </summary>
 		~SuperpoweredPlayer()
 		{
@@ -68,7 +68,7 @@ namespace tordaVel.Audio
 
 		/// <summary>
 		/// Each call creates a new native instance and overwrites the handle. The earlier instance
-		/// is not destroyed here.
+		/// is destroyed first.
 		/// </summary>
 		public void LoadAudio(string audioURL)
 		{
@@ -78,6 +78,12 @@ namespace tordaVel.Audio
 				// no way to change either value.
 				uint sampleRate = 44100;
 				uint bufferSize = 512;
+
+				if (handle != IntPtr.Zero)
+				{
+					InteropHelper.Call(exceptionMessageRef => SuperpoweredPlayer_destroy(exceptionMessageRef, handle));
+					handle = IntPtr.Zero;
+				}
 
 				handle = InteropHelper.Call(exceptionMessageRef =>
 				{
@@ -275,9 +281,9 @@ namespace tordaVel.Audio
 		private delegate void SuperpoweredPlayerCallbackHandler(IntPtr playerHandle, EventType eventType, double position, double duration);
 
 		/// <summary>
-		/// This runs on whatever thread the native engine calls back on, so TrackCompleted handlers
-		/// must not assume the UI thread. Only EndOfFile is acted on; all other event types are
-		/// ignored.
+		/// This runs on whatever thread the native engine calls back on, so TrackCompleted and
+		/// PlaybackFailed handlers must not assume the UI thread. Only EndOfFile and LoadError are
+		/// acted on; all other event types are ignored.
 		/// </summary>
 		private void OnCallback(IntPtr playerHandle, EventType playerEvent, double position, double duration)
 		{
@@ -288,6 +294,9 @@ namespace tordaVel.Audio
 				case EventType.EndOfFile:
 					((IAudioPlayer)player).Pause();
 					player.OnTrackCompleted();
+					break;
+				case EventType.LoadError:
+					player.PlaybackFailed?.Invoke(player, new ErrorEventArgs(null));
 					break;
 			}
 		}
@@ -301,10 +310,8 @@ namespace tordaVel.Audio
 		{
 			if (!disposed)
 			{
-				if (disposing)
+				if (handle != IntPtr.Zero)
 				{
-					// The native destroy call receives whatever handle is present, including zero
-					// if LoadAudio was never called.
 					InteropHelper.Call(exceptionMessageRef => SuperpoweredPlayer_destroy(exceptionMessageRef, handle));
 					handle = IntPtr.Zero;
 				}

@@ -91,7 +91,7 @@ namespace tordaVel.Audio
 
 		/// <summary>
 		/// Returns the volume of the first ramp containing the position. Positions outside every
-		/// ramp, such as at or past the end of the track, fall through to 1.0.
+		/// ramp, such as at or past the end of the track, keep the level the track ends on.
 		/// </summary>
 		public float VolumeAtPosition(double position)
 		{
@@ -105,8 +105,7 @@ namespace tordaVel.Audio
 				return ramp.VolumeAtPosition(position);
 			}
 
-			// Should not get here.
-			return 1.0f;
+			return fadeOutDuration > 0 ? 0.0f : defaultVolume;
 		}
 
 		public bool IsFadingOut(double position)
