@@ -5,10 +5,12 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Serilog.Core;
 using Serilog.Events;
 using WelbeBex.Xplat;
+using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.Windows;
 using Xunit;
 
@@ -94,18 +96,21 @@ namespace tordaVel.Tests
 					.WithBasicAuthorization("a", "b")
 					.WithHeader("User-Agent", userAgent)
 					.WithHeader("X-UDID", "device-1")
+					.WithHeader("Content-Language", "en")
 					.WithBody(() => new HTTPRequest.Body(sent.ToBytes(), "application/json"))
-					.ExecuteAsync<JSONObject>();
+					.ExecuteAsync<JSONObject>(new CancellationTokenSource(TimeSpan.FromSeconds(10)));
 
 				Assert.Null(result.Error);
 				Assert.Equal(200, result.Response.StatusCode);
 				Assert.Equal("OK", result.Response.StatusMessage);
 				Assert.Equal("ok", result.Body.GetString("result"));
+				Assert.Equal("utf-8", result.Response.Charset);
 				var request = server.Requests.Single();
 				Assert.Equal("Basic YTpi", request.Headers["Authorization"]);
 				Assert.Equal(userAgent, request.Headers["User-Agent"]);
 				Assert.Equal("device-1", request.Headers["X-UDID"]);
 				Assert.Equal("application/json", request.Headers["Content-Type"]);
+				Assert.Equal("en", request.Headers["Content-Language"]);
 				Assert.Equal("Hello", JSONObject.Parse(request.Body, Encoding.UTF8).GetString("Message"));
 
 				// Without a User-Agent of its own a request carries the executor's.
@@ -145,6 +150,53 @@ namespace tordaVel.Tests
 			Assert.NotNull(unreachable.Error);
 			Assert.Equal(0, unreachable.Response.StatusCode);
 			Assert.Null(unreachable.Body);
+		}
+
+		[Fact]
+		public async Task CancellingARequestInFlightEndsItsTask()
+		{
+			var release = new ManualResetEventSlim();
+			using (var server = new TestServer(context =>
+			{
+				release.Wait(TimeSpan.FromSeconds(10));
+				return (200, "{}");
+			}))
+			{
+				var cancel = new CancellationTokenSource();
+				var task = new HTTPRequest(HTTPMethod.GET, server.URL).ExecuteAsync<JSONObject>(cancel);
+				SpinWait.SpinUntil(() => server.Requests.Count > 0, 5000);
+				cancel.Cancel();
+
+				Assert.Same(task, await Task.WhenAny(task, Task.Delay(5000)));
+				await Assert.ThrowsAnyAsync<OperationCanceledException>(() => task);
+				release.Set();
+			}
+		}
+
+		[Fact]
+		public void ListCallbacksAreFoundOnEachBindersOwnType()
+		{
+			IListViewBinder tall = new TallRowsBinder(), plain = new PlainBinder();
+			Assert.Equal(70, tall.GetRowHeight(new RowPath(0, 0)));
+			// Same hash, other type: no GetRowHeight of its own, so the default height.
+			Assert.Equal(49, plain.GetRowHeight(new RowPath(0, 0)));
+		}
+
+		class TallRowsBinder : IListViewBinder
+		{
+			public int GetRowCount(int section) => 0;
+			public IListViewRow CreateRow(Type rowType) => null;
+			public void BindRow(RowPath rowPath, IListViewRow row) { }
+			public int GetRowHeight(RowPath rowPath) => 70;
+			public override int GetHashCode() => 1;
+		}
+
+		class PlainBinder : IListViewBinder
+		{
+			public int GetRowCount(int section) => 0;
+			public IListViewRow CreateRow(Type rowType) => null;
+			public void BindRow(RowPath rowPath, IListViewRow row) { }
+			public override int GetHashCode() => 1;
 		}
 
 		[Fact]

@@ -174,9 +174,9 @@ namespace WelbeBex.Xplat
         protected override IEnumerable<Task> GetScheduledTasks() => tasks;
 
         /// <summary>
-        /// Worker threads are created lazily on the first queued task, one per processor. There is
-        /// no lock, so two tasks queued at the same moment from different threads can both see
-        /// threads as null.
+        /// Worker threads are created lazily on the first queued task, one per processor. Of two
+        /// tasks queued at the same moment from different threads, only the one that swaps in the
+        /// array creates them.
         /// </summary>
         protected override void QueueTask(Task task)
         {
@@ -184,11 +184,10 @@ namespace WelbeBex.Xplat
             tasks.Add(task);
 
             // Create worker threads if needed
-            if (threads == null)
+            if (threads == null && Interlocked.CompareExchange(ref threads, new Thread[maximumConcurrencyLevel], null) == null)
             {
                 // With 8 processors this creates 8 threads, and they all drain the same
                 // collection.
-                threads = new Thread[maximumConcurrencyLevel];
                 for (int i = 0; i < threads.Length; i++)
                 {
                     // Each thread blocks in GetConsumingEnumerable while the queue is empty. It

@@ -566,8 +566,8 @@ namespace WelbeBex.Xplat
 					error = new HTTPError($"{response.StatusCode} {response.StatusMessage}", response.StatusCode);
 				}
 
-				// A cancelled operation never calls the handler. ExecuteAsync on a cancelled
-				// request therefore never completes. The response can arrive before Execute has
+				// A cancelled operation never calls the handler. ExecuteAsync ends its task as
+				// cancelled itself. The response can arrive before Execute has
 				// returned the operation, which is then not yet assigned.
 				if (!(operation?.IsCancelled ?? false))
 				{
@@ -611,12 +611,18 @@ namespace WelbeBex.Xplat
 		{
 			var wrapperTask = new TaskCompletionSource<HTTPResult<T>>();
 			IHTTPOperation operation = null;
+			var registration = default(CancellationTokenRegistration);
 			if (cancellationTokenSource != null)
 			{
 				// The registration holds operation through a closure, because operation is only
 				// assigned after Execute returns. If the token is already cancelled, the callback
-				// runs at once while operation is still null, so nothing gets cancelled.
-				cancellationTokenSource.Token.Register(() => operation?.Cancel());
+				// runs at once while operation is still null, so the request is still sent. Either
+				// way the task ends cancelled, as a cancelled operation never calls the handler.
+				registration = cancellationTokenSource.Token.Register(() =>
+				{
+					operation?.Cancel();
+					wrapperTask.TrySetCanceled();
+				});
 			}
 			// The result is delivered through SynchronizationContext.Current. On a UI thread the
 			// task completes only after the UI thread handles the posted callback, so blocking on
@@ -625,7 +631,10 @@ namespace WelbeBex.Xplat
 			{
 				wrapperTask.TrySetResult(result);
 			});
-			return await wrapperTask.Task;
+			using (registration)
+			{
+				return await wrapperTask.Task;
+			}
 		}
 	}
 
@@ -892,12 +901,15 @@ namespace WelbeBex.Xplat
 					var nativeRequest = new HttpRequestMessage(nativeMethod, request.URL.AbsoluteUri);
 
 					// Copy headers
+					var contentHeaders = new HTTPHeaderCollection();
 					foreach (var header in request.Headers)
 					{
-						// Every header goes into request headers. A content header such as
-						// Content-Type set here makes Add throw, so the body's content type has to
-						// come from Body.
-						nativeRequest.Headers.Add(header.Key, header.Value);
+						// Request headers refuse content headers such as Content-Type. Those go on
+						// the body below, in place of its own, and are not sent without a body.
+						if (!nativeRequest.Headers.TryAddWithoutValidation(header.Key, header.Value))
+						{
+							contentHeaders[header.Key] = header.Value;
+						}
 					}
 
 					// Set body
@@ -907,6 +919,11 @@ namespace WelbeBex.Xplat
 						nativeRequest.Content = new ByteArrayContent(requestBody.Data);
 
 						nativeRequest.Content.Headers.Add("Content-Type", requestBody.ContentType);
+						foreach (var header in contentHeaders)
+						{
+							nativeRequest.Content.Headers.Remove(header.Key);
+							nativeRequest.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+						}
 					}
 
 					int statusCode = 0;
@@ -923,16 +940,18 @@ namespace WelbeBex.Xplat
 
 						try
 						{
-							// A failure while reading the body leaves it empty and does not turn
-							// the request into an error.
+							// A failure while reading the body leaves it empty and turns the
+							// request into an error with its status code.
 							body = await response.Content.ReadAsByteArrayAsync();
 						}
-						catch { }
+						catch (Exception ex)
+						{
+							error = new HTTPError(ex.Message, statusCode);
+						}
 
-						// Only response headers are copied, so content headers such as
-						// Content-Type are left out. Because of that, the response charset cannot
-						// come from them.
-						foreach (var header in response.Headers)
+						// Content headers such as Content-Type are copied too, so the response
+						// charset comes from them.
+						foreach (var header in response.Headers.Concat(response.Content.Headers))
 						{
 							headers[header.Key] = string.Join(",", header.Value);
 						}

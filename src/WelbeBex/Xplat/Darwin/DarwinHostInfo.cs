@@ -27,18 +27,21 @@ namespace WelbeBex.Xplat.Darwin
 		/// </summary>
 		protected string GetSystemProperty (string property)
 		{
-			// Start by allocating a buffer one int in size, that way the kernel can tell us how big of a buffer we actually need.
-			var length = Marshal.AllocHGlobal (sizeof (int)); 
+			// Start by allocating a buffer one size_t in size, that way the kernel can tell us how big of a buffer we actually need.
+			var length = Marshal.AllocHGlobal (IntPtr.Size); 
 			// With a null output buffer the kernel writes the needed byte count into length.
 			sysctlbyname (property, IntPtr.Zero, length, IntPtr.Zero, 0);
 
 			// Now the buffer is allocated we can get the value
-			var valueLength = Marshal.ReadInt32 (length);
+			var valueLength = Marshal.ReadIntPtr (length);
 			var value = Marshal.AllocHGlobal (valueLength);
 			// The buffer holds a null-terminated ANSI string, read back by PtrToStringAnsi.
 			sysctlbyname (property, value, length, IntPtr.Zero, 0);
 
-			return Marshal.PtrToStringAnsi (value);
+			var result = Marshal.PtrToStringAnsi (value);
+			Marshal.FreeHGlobal (value);
+			Marshal.FreeHGlobal (length);
+			return result;
 		}
 
 		public abstract string DeviceIdentifier { get; }

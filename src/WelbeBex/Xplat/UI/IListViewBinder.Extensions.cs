@@ -11,7 +11,7 @@ namespace WelbeBex.Xplat.UI
 	/// </summary>
 	public static class IListViewBinder_Extensions
 	{
-		static readonly Dictionary<int, MethodInfo> methodCache = new Dictionary<int, MethodInfo> ();
+		static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo> ();
 
 		public static int GetSectionCount (this IListViewBinder binder)
 		{
@@ -57,9 +57,9 @@ namespace WelbeBex.Xplat.UI
 			if ((parameterTypes?.Length ?? 0) != (parameters?.Length ?? 0))
 				throw new ArgumentException ("parameterTypes length must match parameters length");
 
-			// Cache key mixes the binder instance hash with the method name. Lookups that find
-			// nothing are not cached, so they repeat each call.
-			var key = binder.GetHashCode () ^ name.GetHashCode ();
+			// Cache key is the binder's type with the method name. Lookups that find nothing are
+			// not cached, so they repeat each call.
+			var key = (binder.GetType (), name);
 			MethodInfo method;
 			if (!methodCache.TryGetValue (key, out method))
 			{
