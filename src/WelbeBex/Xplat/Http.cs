@@ -566,9 +566,9 @@ namespace WelbeBex.Xplat
 					error = new HTTPError($"{response.StatusCode} {response.StatusMessage}", response.StatusCode);
 				}
 
-				// A cancelled operation never calls the handler. ExecuteAsync ends its task as
-				// cancelled itself. The response can arrive before Execute has
-				// returned the operation, which is then not yet assigned.
+				// A cancelled operation never calls the handler; ExecuteAsync ends its task as
+				// cancelled itself. The response can arrive before Execute has returned the
+				// operation, which is then not yet assigned.
 				if (!(operation?.IsCancelled ?? false))
 				{
 					// With a context, the handler is posted, for example back to the UI thread.
