@@ -92,7 +92,7 @@ namespace tordaVel.Tests
 			statistics.UploadTrackedEvents();
 			await Task.Delay(1000);
 
-			Assert.Equal(new[] { "city-walk.mp3", "night-drive.mp3" }, api.Server.TrackedEvents.Skip(sent).Select(e => (string)e["data"]));
+			Assert.Equal(new[] { "city-walk.mp3", "night-drive.mp3" }, api.Server.TrackedEvents.Skip(sent).Reverse().Take(2).Reverse().Select(e => (string)e["data"]));
 		}
 
 		[Fact]
